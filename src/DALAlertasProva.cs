@@ -1,7 +1,6 @@
 namespace TELNELIO {
     using SRODL.ClassDefinition;
     using SRODL.Interfaces;
-    using SRODL.Exceptions.BL;
     using SRODL.Exceptions.DAL;
     using System.Data;
     using System.Data.SqlClient;

@@ -11,7 +11,6 @@ namespace TELNELIO
     using SRODL.Interfaces;
     using SRODL.ClassDefinition;
     using SRODL.Exceptions.DAL;
-    using SRODL.Exceptions.BL;
     using SRODL.Enums;
     using SafetyRally.Logger;
 

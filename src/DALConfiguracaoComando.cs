@@ -13,7 +13,7 @@ namespace TELNELIO
     using SRODL.Exceptions.DAL;
     using SRODL.Interfaces;
 
-    using CynoTro.Logger;
+    using SafetyRally.Logger;
 
     
     /// <summary>

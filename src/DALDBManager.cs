@@ -8,9 +8,6 @@ using SRODL.Interfaces;
 using SRODL.Exceptions;
 using SRODL.Exceptions.DAL;
 using SRODL.ClassDefinition.Report;
-using SRODL.Utils;
-using SRODL.ClassDefinition.ProvaVeiculo;
-using SRODL.ClassDefinition.PassagemPosicao;
 using SRODL.ClassDefinition.Rotas;
 
 using TELNELIO.ConnectionHelper;

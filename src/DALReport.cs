@@ -6,15 +6,8 @@ using System.Data.SqlClient;
 using SRODL.Interfaces;
 using SRODL.Exceptions;
 
-using SRODL.ClassDefinition.LogComunicacao;
-using SRODL.ClassDefinition.ProvaVeiculo;
-using SRODL.ClassDefinition.RazaoSMS;
-using SRODL.ClassDefinition.CP;
-using SRODL.ClassDefinition.PassagemPosicao;
 
 using SRODL.ClassDefinition.Report;
-using SRODL.ClassDefinition.Transport;
-using SRODL.ClassDefinition.Computer;
 
 using TELNELIO.ConnectionHelper;
 using TELNELIO.Utils;

@@ -8,7 +8,6 @@ using SRODL.Interfaces;
 using TELNELIO.Utils;
 using SafetyRally.Logger;
 using log4net;
-using SRODL.Utils;
 using TELNELIO.ConnectionHelper;
 
 namespace TELNELIO.Anomalias

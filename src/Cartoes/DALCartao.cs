@@ -2,7 +2,6 @@ namespace TELNELIO.Cartoes {
     using SRODL.ClassDefinition.Cartoes;
     using SRODL.Interfaces.Cartoes;
     using SRODL.Interfaces;
-    using SRODL.Exceptions.Cartoes;
     using SRODL.Exceptions.DAL;
     using System.Data;
     using System.Data.SqlClient;

@@ -4,13 +4,10 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Odbc;
 
-using TELNELIO.Database;
 using SRODL.ClassDefinition;
-using SRODL.Queries;
 using TELNELIO.Utils;
 using SRODL.Exceptions.DAL;
 using SafetyRally.Logger;
-using TELNELIO.Cache;
 using SRODL.ClassDefinition.Cartoes;
 using SRODL.Interfaces.Cartoes;
 

@@ -6,7 +6,7 @@ using SRODL.Interfaces.Cartoes;
 using TELNELIO.ConnectionHelper;
 using TELNELIO.Utils;
 using SRODL.Exceptions.DAL;
-using CynoTro.Logger;
+using SafetyRally.Logger;
 
 namespace TELNELIO.Cartoes
 {

@@ -8,7 +8,6 @@ using SRODL.ClassDefinition;
 using TELNELIO.ConnectionHelper;
 using SRODL.Exceptions.DAL;
 using TELNELIO.Utils;
-using SRODL.ClassDefinition.Anomalia;
 using SRODL.Enums;
 
 namespace TELNELIO.Logs

@@ -6,7 +6,6 @@ using SRODL.ClassDefinition.Pilotos;
 using SRODL.Interfaces.Piloto;
 using SRODL.Exceptions.DAL;
 using TELNELIO.ConnectionHelper;
-using SRODL.Interfaces.Persistent;
 using TELNELIO.Utils;
 using SafetyRally.Logger;
 

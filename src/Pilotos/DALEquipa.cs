@@ -5,11 +5,9 @@ using System.Data;
 using System.Collections;
 using System.Data.SqlClient;
 using SRODL.ClassDefinition.RecursosHumanos;
-using SRODL.ClassDefinition.Utilizadores;
 using SRODL.ClassDefinition.Pilotos;
 using SRODL.Exceptions.DAL;
 using log4net;
-using SRODL.Interfaces.Core;
 using SafetyRally.Logger;
 using SRODL.Interfaces.Piloto;
 

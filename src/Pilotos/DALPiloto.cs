@@ -5,11 +5,9 @@ using System.Data;
 using System.Collections;
 using System.Data.SqlClient;
 using SRODL.ClassDefinition.RecursosHumanos;
-using SRODL.ClassDefinition.Utilizadores;
 using SRODL.Exceptions.DAL;
 using SRODL.ClassDefinition.Pilotos;
 using log4net;
-using SRODL.Interfaces.Core;
 using SRODL.Interfaces.Piloto;
 using SafetyRally.Logger;
 

@@ -2,14 +2,14 @@ using System.Collections.Generic;
 using System.Collections;
 using System.Data.SqlClient;
 using System.Data;
-using CYRORIX.ClassDefinition.Protocolos;
-using CYRORIX.Interfaces.Protocolos;
+using SRODL.ClassDefinition.Protocolos;
+using SRODL.Interfaces.Protocolos;
 using TELNELIO.Utils;
-using CYRORIX.Exceptions.DAL;
+using SRODL.Exceptions.DAL;
 using System;
-using CYRORIX.Enums;
+using SRODL.Enums;
 using TELNELIO.ConnectionHelper;
-using CynoTro.Logger;
+using SafetyRally.Logger;
 
 
 namespace TELNELIO.Protocolos {

@@ -10,10 +10,8 @@ using TELNELIO.Utils;
 
 using SRODL.ClassDefinition.Provas;
 using SRODL.Interfaces.Provas;
-using SRODL.Interfaces.Permissoes;
 using SRODL.Exceptions.DAL;
 using SRODL.Exceptions;
-using SRODL.Exceptions.BAL;
 
 namespace TELNELIO.Provas
 {

@@ -6,10 +6,8 @@ using System.Data.SqlClient;
 using SafetyRally.Logger;
 using TELNELIO.ConnectionHelper;
 using SRODL.ClassDefinition.Provas;
-using SRODL.Interfaces.Permissoes;
 using SRODL.Exceptions.DAL;
 using SRODL.Exceptions;
-using SRODL.Exceptions.BAL;
 using TELNELIO.Utils;
 using SRODL.Interfaces.Provas;
 

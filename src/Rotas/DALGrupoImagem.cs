@@ -6,12 +6,9 @@ using TELNELIO.Utils;
 
 using SRODL.ClassDefinition;
 using SRODL.ClassDefinition.Rotas;
-using SRODL.ClassDefinition.Inputs;
-using SRODL.ClassDefinition.Email;
 using SRODL.Interfaces;
 using SRODL.Interfaces.Rotas;
 using SRODL.Exceptions.DAL;
-using SRODL.ObjectFactory;
 
 using log4net;
 using SafetyRally.Logger;

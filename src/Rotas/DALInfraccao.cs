@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Collections;
 
 using SRODL.ClassDefinition.Rotas;
-using SRODL.ClassDefinition.Common;
-using SRODL.Enumerations.Common;
 using SRODL.Interfaces.Rotas;
 using SRODL.Exceptions.DAL;
 

@@ -1,0 +1,9 @@
+namespace SRODL.ClassDefinition.Report
+{
+    /// <summary>
+    /// A report.
+    /// </summary>
+    public interface IReport
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace SRODL.Interfaces
+{
+    /// <summary>
+    /// Data access for reports.
+    /// </summary>
+    public interface IDALReport
+    {
+    }
+}
