@@ -1,0 +1,108 @@
+// SQL Server stand-in: a connection to a "server" that is a folder, whose databases are SQLite files in it.
+using System.IO;
+using Microsoft.Data.Sqlite;
+
+namespace System.Data.SqlClient
+{
+    public sealed class SqlConnection
+    {
+        private readonly string server;
+        private readonly string database;
+
+        public SqlConnection(string connectionString)
+        {
+            foreach (string part in (connectionString ?? "").Split(';'))
+            {
+                int eq = part.IndexOf('=');
+                if (eq < 0) continue;
+                string key = part.Substring(0, eq).Trim().ToLowerInvariant();
+                string value = part.Substring(eq + 1).Trim();
+                if (key == "data source" || key == "server") server = value;
+                else if (key == "initial catalog" || key == "database") database = value;
+            }
+        }
+
+        internal SqliteConnection Sqlite { get; private set; }
+
+        internal SqlTransaction Transaction { get; set; }
+
+        public ConnectionState State => Sqlite == null ? ConnectionState.Closed : ConnectionState.Open;
+
+        public void Open()
+        {
+            if (string.IsNullOrEmpty(server) || !Directory.Exists(server))
+                throw new SqlException(53, "A network-related error occurred while establishing a connection to SQL Server. The server was not found or was not accessible.");
+            var builder = new SqliteConnectionStringBuilder
+            {
+                DataSource = Path.Combine(server, (string.IsNullOrEmpty(database) ? "master" : database) + ".sqlite"),
+                ForeignKeys = true,
+                DefaultTimeout = 30,
+            };
+            var connection = new SqliteConnection(builder.ToString());
+            try
+            {
+                connection.Open();
+                using (var pragma = connection.CreateCommand())
+                {
+                    pragma.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;";
+                    pragma.ExecuteNonQuery();
+                }
+            }
+            catch (SqliteException e)
+            {
+                connection.Dispose();
+                throw new SqlException(4060, "Cannot open database \"" + database + "\" requested by the login. " + e.Message, e);
+            }
+            Sqlite = connection;
+        }
+
+        public void Close()
+        {
+            if (Sqlite == null) return;
+            Transaction?.Dispose();
+            Transaction = null;
+            Sqlite.Dispose();
+            Sqlite = null;
+        }
+
+        public SqlTransaction BeginTransaction()
+        {
+            if (Sqlite == null)
+                throw new InvalidOperationException("BeginTransaction requires an open and available Connection.");
+            Transaction = new SqlTransaction(this, Sqlite.BeginTransaction());
+            return Transaction;
+        }
+    }
+
+    public sealed class SqlTransaction : IDisposable
+    {
+        private readonly SqlConnection connection;
+
+        internal SqlTransaction(SqlConnection connection, SqliteTransaction sqlite)
+        {
+            this.connection = connection;
+            Sqlite = sqlite;
+        }
+
+        internal SqliteTransaction Sqlite { get; private set; }
+
+        public void Commit()
+        {
+            Sqlite.Commit();
+            Dispose();
+        }
+
+        public void Rollback()
+        {
+            Sqlite.Rollback();
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            Sqlite?.Dispose();
+            Sqlite = null;
+            if (connection.Transaction == this) connection.Transaction = null;
+        }
+    }
+}
