@@ -138,10 +138,13 @@ namespace System.Data.SqlClient
             if (tokens.Count > 1 && tokens[0].Is("CREATE") && (tokens[1].Is("PROCEDURE") || tokens[1].Is("PROC") || tokens[1].Is("FUNCTION")))
             {
                 Routine routine = ParseRoutine(tokens);
+                Run("CREATE TABLE IF NOT EXISTS __routines (name TEXT PRIMARY KEY COLLATE NOCASE, kind TEXT, definition TEXT)", new Dictionary<string, object>());
+                if (Query("SELECT name FROM __routines WHERE name = @name", new Dictionary<string, object> { ["@name"] = routine.Name }).Rows.Count > 0)
+                    throw new SqlException(2714, "There is already an object named '" + routine.Name + "' in the database.");
                 Run("INSERT INTO __routines (name, kind, definition) VALUES (@name, @kind, @definition)", new Dictionary<string, object>
                 {
                     ["@name"] = routine.Name, ["@kind"] = routine.IsFunction ? "F" : "P", ["@definition"] = text,
-                }, 2714);
+                });
                 return result;
             }
             var scope = new Scope();
@@ -480,7 +483,7 @@ namespace System.Data.SqlClient
             }
             BatchResult target = into ?? new BatchResult();
             int before = target.ResultSets.Count;
-            int changed = Run(sql, values, 0, target);
+            int changed = Run(sql, values, target);
             bool returnedRows = target.ResultSets.Count > before;
             scope.RowCount = returnedRows ? target.ResultSets[target.ResultSets.Count - 1].Rows.Count : Math.Max(changed, 0);
             if (changed >= 0 && !returnedRows && IsDml(statement))
@@ -493,15 +496,13 @@ namespace System.Data.SqlClient
         private ResultSet Query(string sql, Dictionary<string, object> values)
         {
             var rows = new BatchResult();
-            Run(sql, values, 0, rows);
+            Run(sql, values, rows);
             return rows.ResultSets[0];
         }
 
         /// <summary>Runs SQLite SQL; a SQLite error becomes the SqlException SQL Server raises for the case.</summary>
-        private int Run(string sql, Dictionary<string, object> values, int duplicateNumber, BatchResult into = null)
+        private int Run(string sql, Dictionary<string, object> values, BatchResult into = null)
         {
-            if (duplicateNumber != 0)
-                Run("CREATE TABLE IF NOT EXISTS __routines (name TEXT PRIMARY KEY COLLATE NOCASE, kind TEXT, definition TEXT)", new Dictionary<string, object>(), 0);
             using (SqliteCommand command = connection.Sqlite.CreateCommand())
             {
                 command.CommandText = sql;
@@ -534,7 +535,7 @@ namespace System.Data.SqlClient
                 }
                 catch (SqliteException e)
                 {
-                    throw Translate(e, duplicateNumber, sql);
+                    throw Translate(e, sql);
                 }
             }
         }
@@ -549,12 +550,12 @@ namespace System.Data.SqlClient
             return type == "INTEGER" || type == "REAL" || type == "TEXT" || type == "BLOB" ? null : type;
         }
 
-        private static SqlException Translate(SqliteException e, int duplicateNumber, string sql)
+        private static SqlException Translate(SqliteException e, string sql)
         {
             string message = e.Message + " [" + sql + "]";
             switch (e.SqliteExtendedErrorCode)
             {
-                case 1555: case 2067: return new SqlException(duplicateNumber != 0 ? duplicateNumber : 2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint. " + message, e);
+                case 1555: case 2067: return new SqlException(2627, "Violation of PRIMARY KEY or UNIQUE KEY constraint. " + message, e);
                 case 787: case 275: return new SqlException(547, "The statement conflicted with a FOREIGN KEY or CHECK constraint. " + message, e);
                 case 1299: return new SqlException(515, "Cannot insert the value NULL into a column that does not allow nulls. " + message, e);
             }
