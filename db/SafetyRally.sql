@@ -192,3 +192,363 @@ BEGIN
     RETURN @@ROWCOUNT;
 END
 GO
+
+-- ---------------------------------------------------------------------------------------------
+-- Drivers, teams, vehicles and staff (src/Pilotos, src/RecursosHumanos)
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE [dbo].[CategoriaVeiculo] (
+    [categoriaVeiculoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [categoria] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[Equipa] (
+    [equipaID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [nome] varchar(100) NULL,
+    [empresa] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[MarcaVeiculo] (
+    [marcaID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [designacao] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[Veiculo] (
+    [veiculoID] int NOT NULL PRIMARY KEY,
+    [marcaid] int NULL,
+    [categoriaVeiculoID] int NULL
+);
+GO
+-- A person is a driver (Piloto) or a member of staff (Funcionario); both share its key.
+CREATE TABLE [dbo].[Pessoa] (
+    [pessoaID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [nome] varchar(100) NULL,
+    [bi] varchar(20) NULL,
+    [contribuinte] varchar(20) NULL,
+    [morada] varchar(200) NULL,
+    [telefone] varchar(30) NULL
+);
+GO
+CREATE TABLE [dbo].[Piloto] (
+    [PessoaID] int NOT NULL PRIMARY KEY,
+    [numPiloto] varchar(20) NULL,
+    [ultimaEquipa] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[Funcionario] (
+    [PessoaID] int NOT NULL PRIMARY KEY,
+    [numFuncionario] varchar(20) NULL,
+    [dataContratacao] datetime NULL
+);
+GO
+CREATE TABLE [dbo].[Funcao] (
+    [funcaoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [designacao] varchar(100) NULL,
+    [nivelPermissao] int NULL
+);
+GO
+CREATE TABLE [dbo].[TipoContacto] (
+    [tipoContactoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [designacao] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[Contacto] (
+    [pessoaID] int NOT NULL,
+    [contactoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [valor] varchar(100) NULL,
+    [tipoContactoID] int NULL
+);
+GO
+-- The vehicle with id 0 stands for "no vehicle"; GetVeiculosNotInProva always lists it.
+INSERT INTO [dbo].[Veiculo] ([veiculoID], [marcaid], [categoriaVeiculoID]) VALUES (0, NULL, NULL);
+GO
+-- The contact types; their ids are the values of TipoContactoEnum.
+SET IDENTITY_INSERT [dbo].[TipoContacto] ON;
+INSERT INTO [dbo].[TipoContacto] ([tipoContactoID], [designacao]) VALUES
+    (1, 'Telefone'),
+    (2, 'Telemóvel'),
+    (3, 'Fax'),
+    (4, 'Email');
+SET IDENTITY_INSERT [dbo].[TipoContacto] OFF;
+GO
+CREATE PROCEDURE [dbo].[InserirCategoriaVeiculo]
+    @categoria varchar(100)
+AS
+BEGIN
+    INSERT INTO [CategoriaVeiculo] ([categoria]) VALUES (@categoria);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarCategoriaVeiculo]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [CategoriaVeiculo] WHERE [categoriaVeiculoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarCategoriaVeiculo]
+    @ID int,
+    @categoria varchar(100)
+AS
+BEGIN
+    UPDATE [CategoriaVeiculo] SET [categoria] = @categoria WHERE [categoriaVeiculoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirEquipa]
+    @nome varchar(100),
+    @empresa varchar(100)
+AS
+BEGIN
+    INSERT INTO [Equipa] ([nome], [empresa]) VALUES (@nome, @empresa);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarEquipa]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Equipa] WHERE [equipaID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarEquipa]
+    @id int,
+    @nome varchar(100),
+    @empresa varchar(100)
+AS
+BEGIN
+    UPDATE [Equipa] SET [nome] = @nome, [empresa] = @empresa WHERE [equipaID] = @id;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirMarcaVeiculo]
+    @designacao varchar(100)
+AS
+BEGIN
+    INSERT INTO [MarcaVeiculo] ([designacao]) VALUES (@designacao);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarMarcaVeiculo]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [MarcaVeiculo] WHERE [marcaID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarMarcaVeiculo]
+    @ID int,
+    @designacao varchar(100)
+AS
+BEGIN
+    UPDATE [MarcaVeiculo] SET [designacao] = @designacao WHERE [marcaID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirVeiculo]
+    @veiculoID int,
+    @marcaID int,
+    @categoriaVeiculoID int
+AS
+BEGIN
+    INSERT INTO [Veiculo] ([veiculoID], [marcaid], [categoriaVeiculoID]) VALUES (@veiculoID, @marcaID, @categoriaVeiculoID);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarVeiculo]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Veiculo] WHERE [veiculoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarVeiculo]
+    @ID int,
+    @marcaID int,
+    @categoriaVeiculoID int
+AS
+BEGIN
+    UPDATE [Veiculo] SET [marcaid] = @marcaID, [categoriaVeiculoID] = @categoriaVeiculoID WHERE [veiculoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirPiloto]
+    @nome varchar(100),
+    @bi varchar(20),
+    @contribuinte varchar(20),
+    @morada varchar(200),
+    @telefone varchar(30),
+    @numPiloto varchar(20)
+AS
+BEGIN
+    DECLARE @pessoaID int;
+    INSERT INTO [Pessoa] ([nome], [bi], [contribuinte], [morada], [telefone])
+    VALUES (@nome, @bi, @contribuinte, @morada, @telefone);
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    SET @pessoaID = SCOPE_IDENTITY();
+    INSERT INTO [Piloto] ([PessoaID], [numPiloto]) VALUES (@pessoaID, @numPiloto);
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Deletes the driver and then the person, unless the person is also a member of staff.
+CREATE PROCEDURE [dbo].[ApagarPiloto]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Piloto] WHERE [PessoaID] = @ID;
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    DELETE FROM [Pessoa] WHERE [pessoaID] = @ID AND NOT EXISTS (SELECT 1 FROM [Funcionario] WHERE [PessoaID] = @ID);
+    RETURN 1;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarPiloto]
+    @id int,
+    @nome varchar(100),
+    @bi varchar(20),
+    @contribuinte varchar(20),
+    @morada varchar(200),
+    @telefone varchar(30),
+    @numPiloto varchar(20)
+AS
+BEGIN
+    UPDATE [Piloto] SET [numPiloto] = @numPiloto WHERE [PessoaID] = @id;
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    UPDATE [Pessoa] SET [nome] = @nome, [bi] = @bi, [contribuinte] = @contribuinte, [morada] = @morada, [telefone] = @telefone
+    WHERE [pessoaID] = @id;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirFuncionario]
+    @nome varchar(100),
+    @bi varchar(20),
+    @contribuinte varchar(20),
+    @morada varchar(200),
+    @telefone varchar(30),
+    @numFuncionario varchar(20),
+    @dataContratacao datetime
+AS
+BEGIN
+    DECLARE @pessoaID int;
+    INSERT INTO [Pessoa] ([nome], [bi], [contribuinte], [morada], [telefone])
+    VALUES (@nome, @bi, @contribuinte, @morada, @telefone);
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    SET @pessoaID = SCOPE_IDENTITY();
+    INSERT INTO [Funcionario] ([PessoaID], [numFuncionario], [dataContratacao]) VALUES (@pessoaID, @numFuncionario, @dataContratacao);
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Deletes the member of staff and then the person, unless the person is also a driver.
+CREATE PROCEDURE [dbo].[ApagarFuncionario]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Funcionario] WHERE [PessoaID] = @ID;
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    DELETE FROM [Pessoa] WHERE [pessoaID] = @ID AND NOT EXISTS (SELECT 1 FROM [Piloto] WHERE [PessoaID] = @ID);
+    RETURN 1;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarFuncionario]
+    @id int,
+    @nome varchar(100),
+    @bi varchar(20),
+    @contribuinte varchar(20),
+    @morada varchar(200),
+    @telefone varchar(30),
+    @numFuncionario varchar(20),
+    @dataContratacao datetime
+AS
+BEGIN
+    UPDATE [Funcionario] SET [numFuncionario] = @numFuncionario, [dataContratacao] = @dataContratacao WHERE [PessoaID] = @id;
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    UPDATE [Pessoa] SET [nome] = @nome, [bi] = @bi, [contribuinte] = @contribuinte, [morada] = @morada, [telefone] = @telefone
+    WHERE [pessoaID] = @id;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirFuncao]
+    @designacao varchar(100),
+    @nivelpermissao int
+AS
+BEGIN
+    INSERT INTO [Funcao] ([designacao], [nivelPermissao]) VALUES (@designacao, @nivelpermissao);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarFuncao]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Funcao] WHERE [funcaoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarFuncao]
+    @funcaoID int,
+    @designacao varchar(100),
+    @nivelpermissao int
+AS
+BEGIN
+    UPDATE [Funcao] SET [designacao] = @designacao, [nivelPermissao] = @nivelpermissao WHERE [funcaoID] = @funcaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirTipoContacto]
+    @designacao varchar(100)
+AS
+BEGIN
+    INSERT INTO [TipoContacto] ([designacao]) VALUES (@designacao);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarTipoContacto]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [TipoContacto] WHERE [tipoContactoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarTipoContacto]
+    @tipoContactoID int,
+    @designacao varchar(100)
+AS
+BEGIN
+    UPDATE [TipoContacto] SET [designacao] = @designacao WHERE [tipoContactoID] = @tipoContactoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirContacto]
+    @pessoaID int,
+    @valor varchar(100),
+    @tipoContactoID int
+AS
+BEGIN
+    INSERT INTO [Contacto] ([pessoaID], [valor], [tipoContactoID]) VALUES (@pessoaID, @valor, @tipoContactoID);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarContacto]
+    @pessoaID int,
+    @contactoID int
+AS
+BEGIN
+    DELETE FROM [Contacto] WHERE [pessoaID] = @pessoaID AND [contactoID] = @contactoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarContacto]
+    @pessoaID int,
+    @contactoID int,
+    @valor varchar(100),
+    @tipoContactoID int
+AS
+BEGIN
+    UPDATE [Contacto] SET [valor] = @valor, [tipoContactoID] = @tipoContactoID
+    WHERE [pessoaID] = @pessoaID AND [contactoID] = @contactoID;
+    RETURN @@ROWCOUNT;
+END
+GO
