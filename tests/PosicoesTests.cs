@@ -45,7 +45,7 @@ namespace TELNELIO.Tests
         public void RotaGPS_points_are_kept()
         {
             AddProva(1, 0);
-            foreach (var p in new[] { Gps(1, 7, 0, 50), Gps(1, 7, 1, 60), Gps(1, 8, 0, 70) }) new DALRotaGPS(p).Insert();
+            foreach (var p in new[] { Gps(1, 7, 0, 50), Gps(1, 7, 1, 60), Gps(1, 8, 2, 70) }) new DALRotaGPS(p).Insert();
 
             IRotaGPS first = Stored(1, 0);
             Assert.Equal(3, GpsOf(new DALRotaGPS(null).GetAllObjects()).Count(r => r.ProvaID == 1));
