@@ -122,7 +122,7 @@ namespace TELNELIO.Tests
             db.Execute("INSERT INTO SafetyBox (dispositivoID, UnitID) VALUES (107, 'U-107'), (108, 'U-108'), (109, 'U-109')");
             db.Execute("INSERT INTO Cartao (numero) VALUES ('+351910000107')");
             db.Execute("INSERT INTO Cartao (numero) VALUES ('+351910000108')");
-            db.Execute("INSERT INTO CartaoGrupo (dispositivoID, grupoID, cartaoID) SELECT 100 + CAST(substr(numero, 12) AS INTEGER), 1, cartaoID FROM Cartao");
+            db.Execute("INSERT INTO CartaoGrupo (dispositivoID, grupoID, cartaoID) VALUES (107, 1, 1), (108, 1, 2)");
 
             Assert.Equal(108, new DALRotaGPS(null).GetSafetyBoxIDFromUnit(5, "U-108"));
             Assert.Equal(107, new DALRotaSMS(null).GetSafetyBoxIDFromUnit(5, "U-107"));
