@@ -192,3 +192,404 @@ BEGIN
     RETURN @@ROWCOUNT;
 END
 GO
+
+-- ---------------------------------------------------------------------------------------------
+-- Routes, markers, radar zones and infractions (src/Rotas: DALRotaRaw, DALRota, DALMarco,
+-- DALZonaRadar, DALGrupoImagem, DALTipoInfraccao, DALInfraccao)
+-- ---------------------------------------------------------------------------------------------
+-- RotaRaw.posicaoID, Marco.marcoID and ZonaRadar.ZonaID are not identities: the import inserts
+-- them explicitly (src/DALDBManager.cs), and the Inserir procedures number them within the race
+-- (and stage).
+CREATE TABLE [dbo].[RotaRaw] (
+    [provaID] int NOT NULL,
+    [posicaoID] int NOT NULL,
+    [data] datetime NULL,
+    [longitude] float NULL,
+    [latitude] float NULL,
+    [velocidadeLevantamento] int NULL,
+    [sensores] int NULL,
+    [rumo] int NULL,
+    [cobertura] bit NULL,
+    [safetyid] int NULL,
+    CONSTRAINT [PK_RotaRaw] PRIMARY KEY ([provaID], [posicaoID])
+);
+GO
+CREATE TABLE [dbo].[RotaMain] (
+    [provaID] int NOT NULL,
+    [posicaoID] int NOT NULL,
+    [data] datetime NULL,
+    [longitude] float NULL,
+    [latitude] float NULL,
+    [velocidadeLevantamento] int NULL,
+    [sensores] int NULL,
+    [rumo] int NULL,
+    [etapaID] int NOT NULL,
+    [cobertura] bit NULL,
+    CONSTRAINT [PK_RotaMain] PRIMARY KEY ([provaID], [etapaID], [posicaoID])
+);
+GO
+CREATE TABLE [dbo].[GrupoImagem] (
+    [grupoimagemid] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [caminho] varchar(255) NULL,
+    [descricao] varchar(255) NULL
+);
+GO
+CREATE TABLE [dbo].[Marco] (
+    [provaid] int NOT NULL,
+    [marcoid] int NOT NULL,
+    [longitude] float NULL,
+    [latitude] float NULL,
+    [label] varchar(100) NULL,
+    [grupoimagemid] int NULL,
+    [etapaid] int NOT NULL,
+    [zonaexcepcao] bit NULL,
+    [raio] int NULL,
+    [chk] bit NULL,
+    CONSTRAINT [PK_Marco] PRIMARY KEY ([provaid], [etapaid], [marcoid])
+);
+GO
+CREATE TABLE [dbo].[ZonaRadar] (
+    [ZonaID] int NOT NULL,
+    [ProvaID] int NOT NULL,
+    [EtapaID] int NOT NULL,
+    [zonaNome] varchar(100) NULL,
+    [posicaoInicio] int NULL,
+    [posicaoFim] int NULL,
+    [velocidadeZona] int NULL,
+    CONSTRAINT [PK_ZonaRadar] PRIMARY KEY ([ProvaID], [EtapaID], [ZonaID])
+);
+GO
+CREATE TABLE [dbo].[TipoInfraccao] (
+    [tipoInfraccaoID] int NOT NULL PRIMARY KEY,
+    [tipo] varchar(100) NULL
+);
+GO
+INSERT INTO [dbo].[TipoInfraccao] ([tipoInfraccaoID], [tipo]) VALUES
+    (1, 'Excesso de velocidade'),
+    (2, 'Zona de exclusão'),
+    (3, 'Checkpoint falhado');
+GO
+CREATE TABLE [dbo].[Infraccoes] (
+    [ProvaID] int NOT NULL,
+    [EtapaID] int NOT NULL,
+    [InfraccaoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [VeiculoID] int NULL,
+    [TipoInfraccao] int NULL,
+    [ZonaID] int NULL,
+    [Velocidade] int NULL,
+    [RotaID] int NULL,
+    [Distancia] float NULL,
+    [Penalizacao] int NULL
+);
+GO
+-- GPS route points (also needed by GPS): read by DALMarco.GetApproxRotaID and joined by the
+-- DALInfraccao queries (Infraccoes.RotaID = RotaGPS.id).
+CREATE TABLE [dbo].[RotaGPS] (
+    [id] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [veiculoID] int NULL,
+    [safetyboxID] int NULL,
+    [provaID] int NULL,
+    [etapaID] int NULL,
+    [data] datetime NULL,
+    [latitude] float NULL,
+    [longitude] float NULL,
+    [velocidade] int NULL,
+    [rumo] int NULL,
+    [altitude] float NULL,
+    [satelites] int NULL,
+    [inputs] int NULL,
+    [outputs] int NULL,
+    [customInput_1] int NULL,
+    [customInput_2] int NULL,
+    [logComunicacaoID] int NULL,
+    [sensores] int NULL,
+    [cobertura] bit NULL
+);
+GO
+CREATE PROCEDURE [dbo].[InserirRotaRaw]
+    @provaID int,
+    @data datetime,
+    @longitude float,
+    @latitude float,
+    @velocidadeLevantamento int,
+    @sensores int,
+    @rumo int,
+    @cobertura bit,
+    @safetyid int
+AS
+BEGIN
+    DECLARE @posicaoID int;
+    SELECT @posicaoID = ISNULL(MAX([posicaoID]), 0) + 1 FROM [RotaRaw] WHERE [provaID] = @provaID;
+    INSERT INTO [RotaRaw] ([provaID], [posicaoID], [data], [longitude], [latitude], [velocidadeLevantamento], [sensores], [rumo], [cobertura], [safetyid])
+    VALUES (@provaID, @posicaoID, @data, @longitude, @latitude, @velocidadeLevantamento, @sensores, @rumo, @cobertura, @safetyid);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarRotaRaw]
+    @provaID int,
+    @posicaoID int
+AS
+BEGIN
+    DELETE FROM [RotaRaw] WHERE [provaID] = @provaID AND [posicaoID] = @posicaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarRotaRaw]
+    @provaID int,
+    @posicaoID int,
+    @data datetime,
+    @longitude float,
+    @latitude float,
+    @velocidadeLevantamento int,
+    @sensores int,
+    @rumo int,
+    @cobertura bit,
+    @safetyid int
+AS
+BEGIN
+    UPDATE [RotaRaw] SET [data] = @data, [longitude] = @longitude, [latitude] = @latitude,
+        [velocidadeLevantamento] = @velocidadeLevantamento, [sensores] = @sensores, [rumo] = @rumo,
+        [cobertura] = @cobertura, [safetyid] = @safetyid
+    WHERE [provaID] = @provaID AND [posicaoID] = @posicaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Deletes the point of a race's position only when it was recorded by that unit at that time.
+CREATE PROCEDURE [dbo].[ApagarRotaRawData]
+    @provaID int,
+    @posicaoID int,
+    @data datetime,
+    @safetyID int
+AS
+BEGIN
+    DELETE FROM [RotaRaw]
+    WHERE [provaID] = @provaID AND [posicaoID] = @posicaoID AND [safetyid] = @safetyID AND [data] = @data;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirRotaMain]
+    @provaID int,
+    @posicaoID int,
+    @data datetime,
+    @longitude float,
+    @latitude float,
+    @velocidadeLevantamento int,
+    @sensores int,
+    @rumo int,
+    @etapaID int,
+    @cobertura bit
+AS
+BEGIN
+    INSERT INTO [RotaMain] ([provaID], [posicaoID], [data], [longitude], [latitude], [velocidadeLevantamento], [sensores], [rumo], [etapaID], [cobertura])
+    VALUES (@provaID, @posicaoID, @data, @longitude, @latitude, @velocidadeLevantamento, @sensores, @rumo, @etapaID, @cobertura);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarRotaMain]
+    @provaID int,
+    @etapaID int,
+    @posicaoID int
+AS
+BEGIN
+    DELETE FROM [RotaMain] WHERE [provaID] = @provaID AND [etapaID] = @etapaID AND [posicaoID] = @posicaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarRotaMain]
+    @provaID int,
+    @posicaoID int,
+    @data datetime,
+    @longitude float,
+    @latitude float,
+    @velocidadeLevantamento int,
+    @sensores int,
+    @rumo int,
+    @etapaID int,
+    @cobertura bit
+AS
+BEGIN
+    UPDATE [RotaMain] SET [data] = @data, [longitude] = @longitude, [latitude] = @latitude,
+        [velocidadeLevantamento] = @velocidadeLevantamento, [sensores] = @sensores, [rumo] = @rumo,
+        [cobertura] = @cobertura
+    WHERE [provaID] = @provaID AND [etapaID] = @etapaID AND [posicaoID] = @posicaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirMarco]
+    @provaID int,
+    @etapaID int,
+    @longitude float,
+    @latitude float,
+    @label varchar(100),
+    @grupoimagemid int,
+    @zonaexcepcao bit,
+    @chk bit,
+    @raio int
+AS
+BEGIN
+    DECLARE @marcoID int;
+    SELECT @marcoID = ISNULL(MAX([marcoid]), 0) + 1 FROM [Marco] WHERE [provaid] = @provaID AND [etapaid] = @etapaID;
+    INSERT INTO [Marco] ([provaid], [marcoid], [longitude], [latitude], [label], [grupoimagemid], [etapaid], [zonaexcepcao], [raio], [chk])
+    VALUES (@provaID, @marcoID, @longitude, @latitude, @label, @grupoimagemid, @etapaID, @zonaexcepcao, @raio, @chk);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarMarco]
+    @provaid int,
+    @etapaID int,
+    @marcoid int
+AS
+BEGIN
+    DELETE FROM [Marco] WHERE [provaid] = @provaid AND [etapaid] = @etapaID AND [marcoid] = @marcoid;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarMarco]
+    @provaID int,
+    @etapaid int,
+    @marcoID int,
+    @longitude float,
+    @latitude float,
+    @label varchar(100),
+    @grupoimagemid int,
+    @zonaexcepcao bit,
+    @chk bit,
+    @raio int
+AS
+BEGIN
+    UPDATE [Marco] SET [longitude] = @longitude, [latitude] = @latitude, [label] = @label,
+        [grupoimagemid] = @grupoimagemid, [zonaexcepcao] = @zonaexcepcao, [chk] = @chk, [raio] = @raio
+    WHERE [provaid] = @provaID AND [etapaid] = @etapaid AND [marcoid] = @marcoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirZonaRadar]
+    @ProvaID int,
+    @EtapaID int,
+    @ZonaNome varchar(100),
+    @PosicaoInicio int,
+    @PosicaoFim int,
+    @VelocidadeZona int
+AS
+BEGIN
+    DECLARE @ZonaID int;
+    SELECT @ZonaID = ISNULL(MAX([ZonaID]), 0) + 1 FROM [ZonaRadar] WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID;
+    INSERT INTO [ZonaRadar] ([ZonaID], [ProvaID], [EtapaID], [zonaNome], [posicaoInicio], [posicaoFim], [velocidadeZona])
+    VALUES (@ZonaID, @ProvaID, @EtapaID, @ZonaNome, @PosicaoInicio, @PosicaoFim, @VelocidadeZona);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarZonaRadar]
+    @ProvaID int,
+    @EtapaID int,
+    @ZonaID int
+AS
+BEGIN
+    DELETE FROM [ZonaRadar] WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID AND [ZonaID] = @ZonaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarZonaRadar]
+    @ProvaID int,
+    @EtapaID int,
+    @ZonaNome varchar(100),
+    @PosicaoInicio int,
+    @PosicaoFim int,
+    @VelocidadeZona int,
+    @ZonaID int
+AS
+BEGIN
+    UPDATE [ZonaRadar] SET [zonaNome] = @ZonaNome, [posicaoInicio] = @PosicaoInicio, [posicaoFim] = @PosicaoFim,
+        [velocidadeZona] = @VelocidadeZona
+    WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID AND [ZonaID] = @ZonaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirGrupoImagem]
+    @caminho varchar(255),
+    @descricao varchar(255)
+AS
+BEGIN
+    INSERT INTO [GrupoImagem] ([caminho], [descricao]) VALUES (@caminho, @descricao);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarGrupoImagem]
+    @grupoimagemID int
+AS
+BEGIN
+    DELETE FROM [GrupoImagem] WHERE [grupoimagemid] = @grupoimagemID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarGrupoImagem]
+    @grupoimagemid int,
+    @caminho varchar(255),
+    @descricao varchar(255)
+AS
+BEGIN
+    UPDATE [GrupoImagem] SET [caminho] = @caminho, [descricao] = @descricao WHERE [grupoimagemid] = @grupoimagemid;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirInfraccao]
+    @ProvaID int,
+    @EtapaID int,
+    @veiculoID int,
+    @tipoinfraccao int,
+    @zonaID int,
+    @velocidade int,
+    @rotaID int,
+    @distancia float,
+    @penalizacao int
+AS
+BEGIN
+    INSERT INTO [Infraccoes] ([ProvaID], [EtapaID], [VeiculoID], [TipoInfraccao], [ZonaID], [Velocidade], [RotaID], [Distancia], [Penalizacao])
+    VALUES (@ProvaID, @EtapaID, @veiculoID, @tipoinfraccao, @zonaID, @velocidade, @rotaID, @distancia, @penalizacao);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarInfraccao]
+    @ProvaID int,
+    @EtapaID int,
+    @InfraccaoID int
+AS
+BEGIN
+    DELETE FROM [Infraccoes] WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID AND [InfraccaoID] = @InfraccaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarInfraccao]
+    @ProvaID int,
+    @EtapaID int,
+    @InfraccaoID int,
+    @veiculoID int,
+    @tipoinfraccao int,
+    @zonaID int,
+    @velocidade int,
+    @rotaID int,
+    @distancia float,
+    @penalizacao int
+AS
+BEGIN
+    UPDATE [Infraccoes] SET [VeiculoID] = @veiculoID, [TipoInfraccao] = @tipoinfraccao, [ZonaID] = @zonaID,
+        [Velocidade] = @velocidade, [RotaID] = @rotaID, [Distancia] = @distancia, [Penalizacao] = @penalizacao
+    WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID AND [InfraccaoID] = @InfraccaoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Deletes every infraction of that type for the vehicle in the stage: 1 when there was at least
+-- one, 0 when there was none.
+CREATE PROCEDURE [dbo].[ApagarInfraccaoTipoInfraccao]
+    @ProvaID int,
+    @EtapaID int,
+    @VeiculoID int,
+    @TipoInfraccao int
+AS
+BEGIN
+    DELETE FROM [Infraccoes]
+    WHERE [ProvaID] = @ProvaID AND [EtapaID] = @EtapaID AND [VeiculoID] = @VeiculoID AND [TipoInfraccao] = @TipoInfraccao;
+    IF @@ROWCOUNT = 0 RETURN 0;
+    RETURN 1;
+END
+GO
