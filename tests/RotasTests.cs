@@ -298,6 +298,9 @@ namespace TELNELIO.Tests
         [Fact]
         public void Infraccoes_by_zone_and_participants()
         {
+            // three zones, so that zone 3 exists only in this race (the participants query looks
+            // the zone up by its id alone)
+            new DALZonaRadar(Zona(51, 1, "Z0", 1, 5)).Insert();
             new DALZonaRadar(Zona(51, 1, "Z1", 10, 20)).Insert();
             new DALZonaRadar(Zona(51, 1, "Z2", 30, 40)).Insert();
             db.Execute("INSERT INTO ParticipacaoProva (PilotoID, EquipaID, SafetyBoxID, VeiculoID, ProvaID, estadoParticipacaoID) VALUES " +
@@ -310,9 +313,9 @@ namespace TELNELIO.Tests
             new DALInfraccao(Inf(51, 1, 9, 1, 50, 0)).Insert();
 
             var dal = new DALInfraccao(null);
-            Assert.Equal(new[] { 12, 18 }, dal.GetInfraccoesByZonaParticipante(51, 1, 1, 7, 1).Cast<IInfraccao>().Select(i => i.ZonaID).OrderBy(z => z));
+            Assert.Equal(new[] { 12, 18 }, dal.GetInfraccoesByZonaParticipante(51, 1, 2, 7, 1).Cast<IInfraccao>().Select(i => i.ZonaID).OrderBy(z => z));
             Assert.Equal(new[] { (7, 11), (8, 12) },
-                dal.GetParticipacaoProvaComInfraccoes(51, 1, 2).Cast<IParticipacaoProva>().Select(p => (p.VeiculoID, p.SafetyBoxID)).OrderBy(p => p));
+                dal.GetParticipacaoProvaComInfraccoes(51, 1, 3).Cast<IParticipacaoProva>().Select(p => (p.VeiculoID, p.SafetyBoxID)).OrderBy(p => p));
 
             Assert.Equal("Erro ao obter posições", Assert.Throws<Exception>(() => dal.GetInfraccoesByZonaParticipante(51, 1, 9, 7, 1)).Message);
         }
