@@ -434,7 +434,7 @@ namespace TELNELIO.Dispositivos
 				#region select data logger
 
 				string queryString = "SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
-				"FROM [DispositivoComunicacao] D, [SafetyBox] S " +
+				"FROM [DispositivoComunicacao] D, [DataLogger] S " +
 				"WHERE D.dispositivoID = S.dispositivoID and S.dispositivoID = @ID";
 
 				SqlCommand cmdCalc = new SqlCommand(queryString, myConnection);
@@ -579,7 +579,7 @@ namespace TELNELIO.Dispositivos
 					cmdCard.CommandType = CommandType.StoredProcedure;
 					cmdCard.ExecuteNonQuery();
 
-					returnValue = (int)cmdToExecute.Parameters["@retValue"].Value;
+					returnValue = (int)cmdCard.Parameters["@retValue"].Value;
 
 					if (returnValue != 1)
 					{
@@ -682,7 +682,7 @@ namespace TELNELIO.Dispositivos
 					// isnull maps a participation with no logger to -1, because NOT IN against a
 					// subquery that returns a NULL would match no rows at all.
 					queryString = "SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
-					"FROM [DispositivoComunicacao] D, [SafetyBox] S " +
+					"FROM [DispositivoComunicacao] D, [DataLogger] S " +
 					"WHERE D.dispositivoID = S.dispositivoID and S.dispositivoID NOT IN (select isnull(DataLoggerID,-1) from participacaoprova where ProvaID = @provaID) " +
 					"union " +
 					"(SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
@@ -697,7 +697,7 @@ namespace TELNELIO.Dispositivos
 					// UNION removes duplicates, so a logger that meets more than one condition is
 					// listed only once.
 					queryString = "SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
-					"FROM [DispositivoComunicacao] D, [SafetyBox] S " +
+					"FROM [DispositivoComunicacao] D, [DataLogger] S " +
 					"WHERE D.dispositivoID = S.dispositivoID and S.dispositivoID NOT IN (select isnull(DataLoggerID, -1) from participacaoprova where ProvaID = @provaID) " +
 					"union" +
 					"(SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
@@ -705,7 +705,7 @@ namespace TELNELIO.Dispositivos
 					"WHERE D.dispositivoID = S.dispositivoID and S.dispositivoID = @DataLoggerID) "+
 					"union " +
 					"(SELECT D.[dispositivoID], D.[designacao], D.[marcaID], D.[activo], S.[ProtocoloID] " +
-					"FROM [DispositivoComunicacao] D, [SafetyBox] S " +
+					"FROM [DispositivoComunicacao] D, [DataLogger] S " +
 					"WHERE D.dispositivoID = S.dispositivoID and S.dispositivoID = 0)";
 
 					cmdCalc = new SqlCommand(queryString, myConnection);

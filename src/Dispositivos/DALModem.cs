@@ -828,7 +828,7 @@ namespace TELNELIO.Dispositivos
                     cmdCartao.Parameters["@retValue"].Direction = ParameterDirection.ReturnValue;
                     cmdCartao.CommandType = System.Data.CommandType.StoredProcedure;
                     cmdCartao.ExecuteNonQuery();
-                    result = (int)cmd.Parameters["@retValue"].Value;
+                    result = (int)cmdCartao.Parameters["@retValue"].Value;
                     if (result != 1)
                     {
                         throw new NotInsertedException("CartaoGrupo");

@@ -460,7 +460,7 @@ namespace TELNELIO.Dispositivos
                     cartaoSqlCommand.CommandType = CommandType.StoredProcedure;
                     cartaoSqlCommand.ExecuteNonQuery();
 
-                    result = (int)insertSqlCommand.Parameters["@retValue"].Value;
+                    result = (int)cartaoSqlCommand.Parameters["@retValue"].Value;
 
                     if (result != 1)
                         throw new SRODL.Exceptions.DAL.NotInsertedException("CartaoGrupo");
@@ -577,7 +577,7 @@ namespace TELNELIO.Dispositivos
                     cartaoSqlCommand.CommandType = CommandType.StoredProcedure;
                     cartaoSqlCommand.ExecuteNonQuery();
 
-                    result = (int)updateSqlCommand.Parameters["@retValue"].Value;
+                    result = (int)cartaoSqlCommand.Parameters["@retValue"].Value;
 
                     if (result != 1)
                         throw new SRODL.Exceptions.DAL.NotDeletedException("CartaoGrupo");
@@ -602,7 +602,7 @@ namespace TELNELIO.Dispositivos
                     cartaoSqlCommand.CommandType = CommandType.StoredProcedure;
                     cartaoSqlCommand.ExecuteNonQuery();
 
-                    result = (int)updateSqlCommand.Parameters["@retValue"].Value;
+                    result = (int)cartaoSqlCommand.Parameters["@retValue"].Value;
 
                     if (result != 1)
                         throw new SRODL.Exceptions.DAL.NotInsertedException("CartaoGrupo");
