@@ -192,3 +192,462 @@ BEGIN
     RETURN @@ROWCOUNT;
 END
 GO
+
+-- ---------------------------------------------------------------------------------------------
+-- Race organisation: organisers, stages and their states, participation states, staff roles,
+-- call signs, operating modes, time windows, modem and safety box configuration (src/Provas)
+-- ---------------------------------------------------------------------------------------------
+CREATE TABLE [dbo].[Organizador] (
+    [organizadorID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [nome] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[EstadoEtapaProva] (
+    [estadoEtapaProvaID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [estado] varchar(50) NULL
+);
+GO
+CREATE TABLE [dbo].[EstadoParticipacao] (
+    [EstadoParticipacaoID] int NOT NULL PRIMARY KEY,
+    [estado] varchar(50) NULL
+);
+GO
+CREATE TABLE [dbo].[Etapa] (
+    [ProvaID] int NOT NULL,
+    [etapaID] int NOT NULL,
+    [nome] varchar(100) NULL,
+    [dataPrevista] datetime NULL,
+    [dataInicio] datetime NULL,
+    [estadoEtapaID] int NULL,
+    CONSTRAINT [PK_Etapa] PRIMARY KEY ([ProvaID], [etapaID])
+);
+GO
+CREATE TABLE [dbo].[FuncaoProva] (
+    [pessoaID] int NOT NULL,
+    [funcaoID] int NOT NULL,
+    [provaID] int NOT NULL,
+    CONSTRAINT [PK_FuncaoProva] PRIMARY KEY ([pessoaID], [funcaoID], [provaID])
+);
+GO
+CREATE TABLE [dbo].[Indicativo] (
+    [indicativoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [indicativo] varchar(50) NULL,
+    [pais] varchar(100) NULL
+);
+GO
+CREATE TABLE [dbo].[ModoFuncionamento] (
+    [modoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [modo] varchar(50) NULL
+);
+GO
+CREATE TABLE [dbo].[LimitacaoHorasRota] (
+    [provaid] int NOT NULL,
+    [etapaid] int NOT NULL,
+    [veiculoid] int NOT NULL,
+    [pilotoid] int NULL,
+    [Seq] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
+    [hini] datetime NULL,
+    [hfim] datetime NULL
+);
+GO
+CREATE TABLE [dbo].[ConfigModem] (
+    [dispositivoID] int NOT NULL,
+    [provaID] int NOT NULL,
+    [modoId] int NULL,
+    CONSTRAINT [PK_ConfigModem] PRIMARY KEY ([provaID], [dispositivoID])
+);
+GO
+CREATE TABLE [dbo].[ConfigSB] (
+    [dispositivoID] int NOT NULL,
+    [comandoId] int NOT NULL,
+    [protocoloID] int NOT NULL,
+    [descricao] varchar(255) NULL,
+    [data] datetime NULL,
+    CONSTRAINT [PK_ConfigSB] PRIMARY KEY ([dispositivoID], [comandoId], [protocoloID])
+);
+GO
+CREATE TABLE [dbo].[ConfigSBDetalhe] (
+    [dispositivoID] int NOT NULL,
+    [comandoId] int NOT NULL,
+    [protocoloID] int NOT NULL,
+    [parametroID] int NOT NULL,
+    [paramValue] varchar(255) NULL,
+    [obs] varchar(500) NULL,
+    CONSTRAINT [PK_ConfigSBDetalhe] PRIMARY KEY ([dispositivoID], [comandoId], [protocoloID], [parametroID])
+);
+GO
+-- Seed rows. Stage (and race) states get ids 1, 2, 3; participation state 0 is NaProva
+-- (SRODL.ClassDefinition.Enumeradores.EstadoParticipacao, used by src/Anomalias/DALAnomalias.cs);
+-- operating modes get ids 1, 2.
+INSERT INTO [dbo].[EstadoEtapaProva] ([estado]) VALUES ('Planeada'), ('Em curso'), ('Terminada');
+GO
+INSERT INTO [dbo].[EstadoParticipacao] ([EstadoParticipacaoID], [estado]) VALUES
+    (0, 'Na prova'),
+    (1, 'Desistiu'),
+    (2, 'Terminou');
+GO
+INSERT INTO [dbo].[ModoFuncionamento] ([modo]) VALUES ('Normal'), ('Teste');
+GO
+-- A new race gets its virtual stage (etapaID 1, src/Provas/DALEtapa.cs GetEtapaVirtual);
+-- InserirEtapa numbers the race's other stages from 2 on.
+CREATE PROCEDURE [dbo].[InserirProva]
+    @nome varchar(100),
+    @localizacao varchar(100),
+    @organizadorID int,
+    @grupoOperadorID int,
+    @estadoProvaID int,
+    @gmt int,
+    @caucao float
+AS
+BEGIN
+    DECLARE @provaID int;
+    INSERT INTO [Prova] ([nome], [localizacao], [gmt], [organizadorID], [grupoOperadorID], [estadoProvaID], [caucao])
+    VALUES (@nome, @localizacao, @gmt, @organizadorID, @grupoOperadorID, @estadoProvaID, @caucao);
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    SET @provaID = SCOPE_IDENTITY();
+    INSERT INTO [Etapa] ([ProvaID], [etapaID], [nome], [estadoEtapaID]) VALUES (@provaID, 1, 'Virtual', @estadoProvaID);
+    RETURN 1;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarProva]
+    @id int
+AS
+BEGIN
+    DELETE FROM [Prova] WHERE [provaID] = @id;
+    IF @@ROWCOUNT <> 1 RETURN 0;
+    DELETE FROM [Etapa] WHERE [ProvaID] = @id AND [etapaID] = 1;
+    RETURN 1;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarProva]
+    @provaID int,
+    @nome varchar(100),
+    @localizacao varchar(100),
+    @organizadorID int,
+    @grupoOperadorID int,
+    @estadoProvaID int,
+    @gmt int,
+    @caucao float
+AS
+BEGIN
+    UPDATE [Prova] SET [nome] = @nome, [localizacao] = @localizacao, [gmt] = @gmt, [organizadorID] = @organizadorID,
+        [grupoOperadorID] = @grupoOperadorID, [estadoProvaID] = @estadoProvaID, [caucao] = @caucao
+    WHERE [provaID] = @provaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirEtapa]
+    @ProvaID int,
+    @nome varchar(100),
+    @dataPrevista datetime,
+    @estadoEtapaID int
+AS
+BEGIN
+    DECLARE @etapaID int;
+    IF NOT EXISTS (SELECT 1 FROM [Prova] WHERE [provaID] = @ProvaID) RETURN 0;
+    SELECT @etapaID = ISNULL(MAX([etapaID]), 1) + 1 FROM [Etapa] WHERE [ProvaID] = @ProvaID;
+    INSERT INTO [Etapa] ([ProvaID], [etapaID], [nome], [dataPrevista], [estadoEtapaID])
+    VALUES (@ProvaID, @etapaID, @nome, @dataPrevista, @estadoEtapaID);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarEtapa]
+    @ProvaID int,
+    @EtapaID int
+AS
+BEGIN
+    DELETE FROM [Etapa] WHERE [ProvaID] = @ProvaID AND [etapaID] = @EtapaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarEtapa]
+    @ProvaID int,
+    @etapaID int,
+    @nome varchar(100),
+    @dataPrevista datetime,
+    @estadoEtapaID int
+AS
+BEGIN
+    UPDATE [Etapa] SET [nome] = @nome, [dataPrevista] = @dataPrevista, [estadoEtapaID] = @estadoEtapaID
+    WHERE [ProvaID] = @ProvaID AND [etapaID] = @etapaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirEstadoEtapaProva]
+    @estado varchar(50)
+AS
+BEGIN
+    INSERT INTO [EstadoEtapaProva] ([estado]) VALUES (@estado);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarEstadoEtapaProva]
+    @id int
+AS
+BEGIN
+    DELETE FROM [EstadoEtapaProva] WHERE [estadoEtapaProvaID] = @id;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarEstadoEtapaProva]
+    @estadoEtapaProvaID int,
+    @estado varchar(50)
+AS
+BEGIN
+    UPDATE [EstadoEtapaProva] SET [estado] = @estado WHERE [estadoEtapaProvaID] = @estadoEtapaProvaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirParticipacaoProva]
+    @pilotoID int,
+    @equipaID int,
+    @safetyBoxID int,
+    @veiculoID int,
+    @provaID int,
+    @estadoParticipacaoID int
+AS
+BEGIN
+    INSERT INTO [ParticipacaoProva] ([PilotoID], [EquipaID], [SafetyBoxID], [VeiculoID], [ProvaID], [estadoParticipacaoID])
+    VALUES (@pilotoID, @equipaID, @safetyBoxID, @veiculoID, @provaID, @estadoParticipacaoID);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarParticipacaoProva]
+    @veiculoID int,
+    @provaID int
+AS
+BEGIN
+    DELETE FROM [ParticipacaoProva] WHERE [ProvaID] = @provaID AND [VeiculoID] = @veiculoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarParticipacaoProva]
+    @pilotoID int,
+    @equipaID int,
+    @safetyBoxID int,
+    @veiculoID int,
+    @provaID int,
+    @estadoParticipacaoID int
+AS
+BEGIN
+    UPDATE [ParticipacaoProva] SET [PilotoID] = @pilotoID, [EquipaID] = @equipaID, [SafetyBoxID] = @safetyBoxID,
+        [estadoParticipacaoID] = @estadoParticipacaoID
+    WHERE [ProvaID] = @provaID AND [VeiculoID] = @veiculoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirOrganizador]
+    @nome varchar(100)
+AS
+BEGIN
+    INSERT INTO [Organizador] ([nome]) VALUES (@nome);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarOrganizador]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Organizador] WHERE [organizadorID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarOrganizador]
+    @organizadorID int,
+    @nome varchar(100)
+AS
+BEGIN
+    UPDATE [Organizador] SET [nome] = @nome WHERE [organizadorID] = @organizadorID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirFuncaoProva]
+    @pessoaID int,
+    @funcaoID int,
+    @provaID int
+AS
+BEGIN
+    INSERT INTO [FuncaoProva] ([pessoaID], [funcaoID], [provaID]) VALUES (@pessoaID, @funcaoID, @provaID);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarFuncaoProva]
+    @pessoaID int,
+    @funcaoID int,
+    @provaID int
+AS
+BEGIN
+    DELETE FROM [FuncaoProva] WHERE [pessoaID] = @pessoaID AND [funcaoID] = @funcaoID AND [provaID] = @provaID;
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Every column of FuncaoProva is part of its key, so there is nothing to change: 1 when the row exists.
+CREATE PROCEDURE [dbo].[ActualizarFuncaoProva]
+    @pessoaID int,
+    @funcaoID int,
+    @provaID int
+AS
+BEGIN
+    IF EXISTS (SELECT 1 FROM [FuncaoProva] WHERE [pessoaID] = @pessoaID AND [funcaoID] = @funcaoID AND [provaID] = @provaID) RETURN 1;
+    RETURN 0;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirIndicativo]
+    @indicativo varchar(50),
+    @pais varchar(100)
+AS
+BEGIN
+    INSERT INTO [Indicativo] ([indicativo], [pais]) VALUES (@indicativo, @pais);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarIndicativo]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [Indicativo] WHERE [indicativoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarIndicativo]
+    @indicativoID int,
+    @indicativo varchar(50),
+    @pais varchar(100)
+AS
+BEGIN
+    UPDATE [Indicativo] SET [indicativo] = @indicativo, [pais] = @pais WHERE [indicativoID] = @indicativoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirModoFuncionamento]
+    @modo varchar(50)
+AS
+BEGIN
+    INSERT INTO [ModoFuncionamento] ([modo]) VALUES (@modo);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarModoFuncionamento]
+    @ID int
+AS
+BEGIN
+    DELETE FROM [ModoFuncionamento] WHERE [modoID] = @ID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarModoFuncionamento]
+    @modoID int,
+    @modo varchar(50)
+AS
+BEGIN
+    UPDATE [ModoFuncionamento] SET [modo] = @modo WHERE [modoID] = @modoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirConfigModem]
+    @dispositivoID int,
+    @provaID int,
+    @modoID int
+AS
+BEGIN
+    INSERT INTO [ConfigModem] ([dispositivoID], [provaID], [modoId]) VALUES (@dispositivoID, @provaID, @modoID);
+    RETURN @@ROWCOUNT;
+END
+GO
+-- Deletes by the key (provaID, dispositivoID); @modoID is sent too but does not choose the row.
+CREATE PROCEDURE [dbo].[ApagarConfigModem]
+    @dispositivoID int,
+    @provaID int,
+    @modoID int
+AS
+BEGIN
+    DELETE FROM [ConfigModem] WHERE [provaID] = @provaID AND [dispositivoID] = @dispositivoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarConfigModem]
+    @dispositivoID int,
+    @provaID int,
+    @modoID int
+AS
+BEGIN
+    UPDATE [ConfigModem] SET [modoId] = @modoID WHERE [provaID] = @provaID AND [dispositivoID] = @dispositivoID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirConfigSB]
+    @DispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int,
+    @Descricao varchar(255),
+    @Data datetime
+AS
+BEGIN
+    INSERT INTO [ConfigSB] ([dispositivoID], [comandoId], [protocoloID], [descricao], [data])
+    VALUES (@DispositivoID, @ComandoID, @ProtocoloID, @Descricao, @Data);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarConfigSB]
+    @dispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int
+AS
+BEGIN
+    DELETE FROM [ConfigSB] WHERE [dispositivoID] = @dispositivoID AND [comandoId] = @ComandoID AND [protocoloID] = @ProtocoloID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarConfigSB]
+    @DispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int,
+    @Descricao varchar(255),
+    @Data datetime
+AS
+BEGIN
+    UPDATE [ConfigSB] SET [descricao] = @Descricao, [data] = @Data
+    WHERE [dispositivoID] = @DispositivoID AND [comandoId] = @ComandoID AND [protocoloID] = @ProtocoloID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[InserirConfigSBDetalhe]
+    @DispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int,
+    @ParametroID int,
+    @ParamValue varchar(255),
+    @observacoes varchar(500)
+AS
+BEGIN
+    INSERT INTO [ConfigSBDetalhe] ([dispositivoID], [comandoId], [protocoloID], [parametroID], [paramValue], [obs])
+    VALUES (@DispositivoID, @ComandoID, @ProtocoloID, @ParametroID, @ParamValue, @observacoes);
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ApagarConfigSBDetalhe]
+    @dispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int,
+    @ParametroID int
+AS
+BEGIN
+    DELETE FROM [ConfigSBDetalhe]
+    WHERE [dispositivoID] = @dispositivoID AND [comandoId] = @ComandoID AND [protocoloID] = @ProtocoloID AND [parametroID] = @ParametroID;
+    RETURN @@ROWCOUNT;
+END
+GO
+CREATE PROCEDURE [dbo].[ActualizarConfigSBDetalhe]
+    @DispositivoID int,
+    @ComandoID int,
+    @ProtocoloID int,
+    @ParametroID int,
+    @ParamValue varchar(255),
+    @Observacoes varchar(500)
+AS
+BEGIN
+    UPDATE [ConfigSBDetalhe] SET [paramValue] = @ParamValue, [obs] = @Observacoes
+    WHERE [dispositivoID] = @DispositivoID AND [comandoId] = @ComandoID AND [protocoloID] = @ProtocoloID AND [parametroID] = @ParametroID;
+    RETURN @@ROWCOUNT;
+END
+GO

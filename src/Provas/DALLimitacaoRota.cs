@@ -47,7 +47,7 @@ namespace TELNELIO.Provas
                     throw new CannotConnectException(e);
                 }
 
-                SqlCommand command = new SqlCommand("SELECT provaid, etapaid, veiculoid, pilotoid, Seq, hini, hfim FROM LimitacaoHorasRota where provaid = @ID ", myConnection);
+                SqlCommand command = new SqlCommand("SELECT provaid, etapaid, veiculoid, pilotoid, Seq, hini, hfim FROM LimitacaoHorasRota where provaid = @ID and veiculoid = @vID ", myConnection);
                 command.Parameters.AddWithValue("@ID", provaID);
                 command.Parameters.AddWithValue("@vID", veiculoID);
                 SqlDataReader reader = command.ExecuteReader();
