@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Linq;
 using SRODL.ClassDefinition.Provas;
 using SRODL.Enums;
@@ -146,9 +145,6 @@ namespace TELNELIO.Tests
         [Fact]
         public void Participacoes_with_infraccoes_are_those_inside_the_radar_zone()
         {
-            // Infraccoes and ZonaRadar belong to the routes area; only the columns this query reads.
-            try { db.Execute("CREATE TABLE Infraccoes (ProvaID int, EtapaID int, InfraccaoID int IDENTITY(1,1) NOT NULL PRIMARY KEY, VeiculoID int, ZonaID int)"); } catch (SqlException) { }
-            try { db.Execute("CREATE TABLE ZonaRadar (ZonaID int, ProvaID int, EtapaID int, posicaoInicio int, posicaoFim int)"); } catch (SqlException) { }
             int prova = AddProva("Rali das Infraccoes").PK_ID;
             foreach (int v in new[] { 31, 32, 33, 34 }) new DALParticipacoesProva(Part(prova, v, 0)).Insert();
             db.Execute($"INSERT INTO ZonaRadar (ZonaID, ProvaID, EtapaID, posicaoInicio, posicaoFim) VALUES (1, {prova}, 2, 10, 15), (2, {prova}, 2, 40, 50)");
