@@ -59,7 +59,7 @@ namespace System.Data.SqlClient
 
         public string GetString(int i) => Value<string>(i, v => Convert.ToString(v, CultureInfo.InvariantCulture));
 
-        public DateTime GetDateTime(int i) => Value<DateTime>(i, SqlTypes.ToDateTime);
+        public DateTime GetDateTime(int i) => Value<DateTime>(i, SqlValues.ToDateTime);
 
         /// <summary>
         /// A column of a declared type must hold exactly the asked type, as SqlClient demands; the

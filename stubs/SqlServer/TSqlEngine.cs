@@ -51,7 +51,7 @@ namespace System.Data.SqlClient
         public List<Token> Body;
     }
 
-    internal static class SqlTypes
+    internal static class SqlValues
     {
         public static DateTime ToDateTime(object value) =>
             value is DateTime d ? d : DateTime.Parse(Convert.ToString(value, CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
@@ -185,9 +185,9 @@ namespace System.Data.SqlClient
                 scope.Declared[declared.Name] = declared;
                 SqlParameter p = supplied.FirstOrDefault(x => x.ParameterName.Equals(declared.Name, StringComparison.OrdinalIgnoreCase));
                 if (p != null && p.Direction != ParameterDirection.Output && p.Value != null)
-                    scope.Values[declared.Name] = SqlTypes.FromSqlite(SqlTypes.ToSqlite(p.Value), declared.Type);
+                    scope.Values[declared.Name] = SqlValues.FromSqlite(SqlValues.ToSqlite(p.Value), declared.Type);
                 else if (declared.Default != null)
-                    scope.Values[declared.Name] = SqlTypes.FromSqlite(Evaluate(declared.Default, scope), declared.Type);
+                    scope.Values[declared.Name] = SqlValues.FromSqlite(Evaluate(declared.Default, scope), declared.Type);
                 else if (p != null && p.Direction == ParameterDirection.Output)
                     scope.Values[declared.Name] = DBNull.Value;
                 else
@@ -368,7 +368,7 @@ namespace System.Data.SqlClient
                     int eq = part.FindIndex(t => t.IsSymbol("="));
                     var declared = new RoutineParameter { Name = part[0].Text, Type = TSqlLexer.Join(part.Skip(part[1].Is("AS") ? 2 : 1).Take((eq < 0 ? part.Count : eq) - (part[1].Is("AS") ? 2 : 1))) };
                     scope.Declared[declared.Name] = declared;
-                    scope.Values[declared.Name] = eq < 0 ? DBNull.Value : SqlTypes.FromSqlite(Evaluate(part.Skip(eq + 1).ToList(), scope), declared.Type);
+                    scope.Values[declared.Name] = eq < 0 ? DBNull.Value : SqlValues.FromSqlite(Evaluate(part.Skip(eq + 1).ToList(), scope), declared.Type);
                 }
             }
             else if (first.Is("SET") && s.Count > 2 && s[1].Kind == TokenKind.Variable)
@@ -414,25 +414,24 @@ namespace System.Data.SqlClient
         /// <summary>SELECT @a = x, @b = y FROM ...: each row assigns in turn, so the last row wins.</summary>
         private void SelectAssign(List<Token> s, Scope scope)
         {
-            int from = s.FindIndex(t => t.Is("FROM"));
-            int depth = 0;
-            for (int i = 0; i < s.Count; i++)
+            int start = 1;
+            if (s[1].Is("TOP")) start = s[2].IsSymbol("(") ? TSqlTranslator.Matching(s, 2) + 1 : 3;
+            int from = start, depth = 0;
+            for (; from < s.Count; from++)
             {
-                if (s[i].IsSymbol("(")) depth++;
-                else if (s[i].IsSymbol(")")) depth--;
-                else if (depth == 0 && s[i].Is("FROM")) { from = i; break; }
-                if (i == s.Count - 1) from = s.Count;
+                if (s[from].IsSymbol("(")) depth++;
+                else if (s[from].IsSymbol(")")) depth--;
+                else if (depth == 0 && s[from].Is("FROM")) break;
             }
-            var statement = new List<Token>(s);
+            var statement = s.Take(start).ToList();
             var targets = new List<string>();
-            for (int i = from - 1; i > 0; i--)
+            foreach (List<Token> item in TSqlTranslator.SplitTopLevel(s, start, from))
             {
-                if (statement[i].Kind == TokenKind.Variable && statement[i + 1].IsSymbol("=") && (statement[i - 1].IsSymbol(",") || statement[i - 1].Is("SELECT") || statement[i - 1].IsSymbol(")") || statement[i - 1].Kind == TokenKind.Number))
-                {
-                    targets.Insert(0, statement[i].Text);
-                    statement.RemoveRange(i, 2);
-                }
+                if (targets.Count > 0) statement.Add(new Token(TokenKind.Symbol, ","));
+                targets.Add(item[0].Text);
+                statement.AddRange(item.Skip(2));
             }
+            statement.AddRange(s.Skip(from));
             var rows = new BatchResult();
             RunStatement(statement, scope, rows);
             List<object[]> found = rows.ResultSets[0].Rows;
@@ -445,7 +444,7 @@ namespace System.Data.SqlClient
         {
             if (!scope.Declared.TryGetValue(name, out RoutineParameter declared))
                 throw new SqlException(137, "Must declare the scalar variable \"" + name + "\".");
-            scope.Values[name] = SqlTypes.FromSqlite(value is DateTime d ? SqlTypes.ToSqlite(d) : value, declared.Type);
+            scope.Values[name] = SqlValues.FromSqlite(value is DateTime d ? SqlValues.ToSqlite(d) : value, declared.Type);
         }
 
         private bool IsTrue(List<Token> condition, Scope scope)
@@ -507,7 +506,7 @@ namespace System.Data.SqlClient
             {
                 command.CommandText = sql;
                 command.Transaction = connection.Transaction?.Sqlite;
-                foreach (var pair in values) command.Parameters.AddWithValue(pair.Key, SqlTypes.ToSqlite(pair.Value));
+                foreach (var pair in values) command.Parameters.AddWithValue(pair.Key, SqlValues.ToSqlite(pair.Value));
                 try
                 {
                     using (SqliteDataReader reader = command.ExecuteReader())
@@ -526,7 +525,7 @@ namespace System.Data.SqlClient
                         while (reader.Read())
                         {
                             var row = new object[names.Length];
-                            for (int i = 0; i < row.Length; i++) row[i] = SqlTypes.FromSqlite(reader.GetValue(i), types[i]);
+                            for (int i = 0; i < row.Length; i++) row[i] = SqlValues.FromSqlite(reader.GetValue(i), types[i]);
                             rows.Add(row);
                         }
                         into?.ResultSets.Add(new ResultSet(names, typed, rows));
