@@ -105,7 +105,7 @@ namespace System.Data.SqlClient
         /// <summary>Words that begin a statement; a simple statement also ends before one of these.</summary>
         private static readonly HashSet<string> StatementWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "DECLARE", "IF", "WHILE", "RETURN", "BEGIN", "RAISERROR", "THROW", "PRINT", "EXEC", "EXECUTE",
+            "DECLARE", "IF", "WHILE", "RETURN", "BEGIN",
         };
 
         private static readonly HashSet<string> ConditionEnd = new HashSet<string>(StatementWords, StringComparer.OrdinalIgnoreCase)
@@ -277,7 +277,7 @@ namespace System.Data.SqlClient
         {
             Token first = tokens[pos];
             if (first.IsSymbol(";")) { pos++; return null; }
-            if (first.Is("BEGIN") && !(pos + 1 < tokens.Count && (tokens[pos + 1].Is("TRAN") || tokens[pos + 1].Is("TRANSACTION"))))
+            if (first.Is("BEGIN"))
             {
                 pos++;
                 var block = new Block();
@@ -376,19 +376,9 @@ namespace System.Data.SqlClient
                 Assign(scope, s[1].Text, Evaluate(s.Skip(3).ToList(), scope));
                 scope.RowCount = 1;
             }
-            else if (first.Is("SET") || first.Is("PRINT") || (first.Is("BEGIN") && s.Count > 1) || first.Is("COMMIT"))
+            else if (first.Is("SET"))
             {
-                // SET options (NOCOUNT, TRANSACTION ISOLATION LEVEL, IDENTITY_INSERT, ...) have no SQLite
-                // counterpart; transactions are the caller's.
-            }
-            else if (first.Is("RAISERROR") || first.Is("THROW"))
-            {
-                var args = first.Is("THROW") ? TSqlTranslator.SplitTopLevel(s, 1, s.Count) : TSqlTranslator.SplitTopLevel(s, 2, s.Count - 1);
-                object message = Evaluate(args[first.Is("THROW") ? 1 : 0], scope);
-                if (first.Is("THROW"))
-                    throw new SqlException(Convert.ToInt32(Evaluate(args[0], scope), CultureInfo.InvariantCulture), Convert.ToString(message, CultureInfo.InvariantCulture));
-                if (Convert.ToInt32(Evaluate(args[1], scope), CultureInfo.InvariantCulture) > 10)
-                    throw message is string text ? new SqlException(50000, text) : new SqlException(Convert.ToInt32(message, CultureInfo.InvariantCulture), "");
+                // SET options (NOCOUNT, TRANSACTION ISOLATION LEVEL, IDENTITY_INSERT, ...) have no SQLite counterpart.
             }
             else if (first.Is("SELECT") && IsAssignment(s))
             {

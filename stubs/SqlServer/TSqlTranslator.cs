@@ -9,24 +9,22 @@ namespace System.Data.SqlClient
         /// <summary>The text format of a datetime, in bound values and in SQLite's date functions.</summary>
         public const string DateFormat = "'%Y-%m-%d %H:%M:%f'";
 
+        /// <summary>The dateparts the SQL uses, as SQLite's date modifiers.</summary>
         private static readonly Dictionary<string, string> DateModifiers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            ["year"] = "years", ["yy"] = "years", ["yyyy"] = "years",
-            ["month"] = "months", ["mm"] = "months", ["m"] = "months",
-            ["day"] = "days", ["dd"] = "days", ["d"] = "days",
+            ["day"] = "days", ["dd"] = "days",
             ["hour"] = "hours", ["hh"] = "hours",
-            ["minute"] = "minutes", ["mi"] = "minutes", ["n"] = "minutes",
-            ["second"] = "seconds", ["ss"] = "seconds", ["s"] = "seconds",
+            ["minute"] = "minutes", ["mi"] = "minutes",
         };
 
-        private static readonly Dictionary<string, string> DateTruncations = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        private static readonly Dictionary<string, string> DateTruncations = new Dictionary<string, string>
         {
-            ["days"] = "'%Y-%m-%d'", ["hours"] = "'%Y-%m-%d %H:00:00'", ["minutes"] = "'%Y-%m-%d %H:%M:00'", ["seconds"] = "'%Y-%m-%d %H:%M:%S'",
+            ["days"] = "'%Y-%m-%d'", ["hours"] = "'%Y-%m-%d %H:00:00'", ["minutes"] = "'%Y-%m-%d %H:%M:00'",
         };
 
         private static readonly Dictionary<string, int> UnitsPerDay = new Dictionary<string, int>
         {
-            ["days"] = 1, ["hours"] = 24, ["minutes"] = 1440, ["seconds"] = 86400,
+            ["days"] = 1, ["hours"] = 24, ["minutes"] = 1440,
         };
 
         /// <summary>
@@ -42,13 +40,12 @@ namespace System.Data.SqlClient
             if (function != null) ExpandFunctions(tokens, function);
             TopToLimit(tokens);
             UnwrapSetOperands(tokens);
-            DropTableHints(tokens);
             var output = new List<string>();
             Emit(tokens, 0, tokens.Count, output, variables);
             return string.Join(" ", output);
         }
 
-        /// <summary>CREATE TABLE: IDENTITY keys, case-insensitive text columns, no (MAX).</summary>
+        /// <summary>CREATE TABLE: an IDENTITY key becomes SQLite's own, text columns compare without case.</summary>
         public static List<Token> TranslateCreateTable(List<Token> tokens)
         {
             int open = tokens.FindIndex(t => t.IsSymbol("("));
@@ -58,35 +55,27 @@ namespace System.Data.SqlClient
             for (int p = 0; p < parts.Count; p++)
             {
                 if (p > 0) result.Add(new Token(TokenKind.Symbol, ","));
-                var def = parts[p].Where(t => !t.Is("CLUSTERED") && !t.Is("NONCLUSTERED")).ToList();
-                bool isColumn = def.Count > 1 && !(def[0].Is("CONSTRAINT") || def[0].Is("PRIMARY") || def[0].Is("UNIQUE") || def[0].Is("FOREIGN") || def[0].Is("CHECK"));
-                if (!isColumn) { result.AddRange(def); continue; }
-                int afterType = 2;
-                if (afterType < def.Count && def[afterType].IsSymbol("(")) afterType = Matching(def, afterType) + 1;
-                var column = new List<Token> { def[0] };
-                string type = def[1].Bare.ToLowerInvariant();
+                var def = parts[p];
+                if (def[0].Is("CONSTRAINT") || def[0].Is("PRIMARY") || def[0].Is("UNIQUE") || def[0].Is("FOREIGN"))
+                {
+                    result.AddRange(def);
+                    continue;
+                }
                 int identity = def.FindIndex(t => t.Is("IDENTITY"));
                 if (identity >= 0)
                 {
-                    column.Add(new Token(TokenKind.Word, "INTEGER"));
-                    int end = identity + 1 < def.Count && def[identity + 1].IsSymbol("(") ? Matching(def, identity + 1) + 1 : identity + 1;
-                    def.RemoveRange(identity, end - identity);
+                    def[1] = new Token(TokenKind.Word, "INTEGER");
+                    def.RemoveRange(identity, Matching(def, identity + 1) - identity + 1);
                     int key = def.FindIndex(t => t.Is("KEY"));
                     if (key < 0 || !def[key - 1].Is("PRIMARY"))
                         throw new SqlException(102, "The SQL Server stand-in needs an IDENTITY column to be its table's PRIMARY KEY.");
                     def.Insert(key + 1, new Token(TokenKind.Word, "AUTOINCREMENT"));
                 }
-                else
-                {
-                    column.Add(def[1]);
-                    if (afterType > 2 && !def[3].Is("MAX")) column.AddRange(def.Skip(2).Take(afterType - 2));
-                }
-                if (type.Contains("char") || type.Contains("text"))
-                    column.AddRange(new[] { new Token(TokenKind.Word, "COLLATE"), new Token(TokenKind.Word, "NOCASE") });
-                int collate = def.FindIndex(t => t.Is("COLLATE"));
-                if (collate >= afterType) def.RemoveRange(collate, 2);
-                column.AddRange(def.Skip(afterType));
-                result.AddRange(column);
+                int afterType = def.Count > 2 && def[2].IsSymbol("(") ? Matching(def, 2) + 1 : 2;
+                result.AddRange(def.Take(afterType));
+                if (def[1].Bare.ToLowerInvariant().Contains("char"))
+                    result.AddRange(new[] { new Token(TokenKind.Word, "COLLATE"), new Token(TokenKind.Word, "NOCASE") });
+                result.AddRange(def.Skip(afterType));
             }
             result.Add(tokens[close]);
             return result;
@@ -183,7 +172,7 @@ namespace System.Data.SqlClient
                     Token t = tokens[end];
                     if (t.IsSymbol("(")) depth++;
                     else if (t.IsSymbol(")") && --depth < 0) break;
-                    else if (depth == 0 && (t.IsSymbol(";") || t.Is("UNION") || t.Is("EXCEPT") || t.Is("INTERSECT"))) break;
+                    else if (depth == 0 && (t.IsSymbol(";") || t.Is("UNION") || t.Is("EXCEPT"))) break;
                 }
                 tokens.InsertRange(end, limit);
             }
@@ -194,21 +183,11 @@ namespace System.Data.SqlClient
         {
             for (int i = 0; i + 2 < tokens.Count; i++)
             {
-                if (!(tokens[i].Is("UNION") || tokens[i].Is("EXCEPT") || tokens[i].Is("INTERSECT") || tokens[i].Is("ALL"))) continue;
+                if (!(tokens[i].Is("UNION") || tokens[i].Is("EXCEPT") || tokens[i].Is("ALL"))) continue;
                 if (!tokens[i + 1].IsSymbol("(") || !tokens[i + 2].Is("SELECT")) continue;
                 int close = Matching(tokens, i + 1);
                 tokens.RemoveAt(close);
                 tokens.RemoveAt(i + 1);
-            }
-        }
-
-        /// <summary>WITH (NOLOCK) and the like: SQLite has no table hints.</summary>
-        private static void DropTableHints(List<Token> tokens)
-        {
-            for (int i = 0; i + 2 < tokens.Count; i++)
-            {
-                if (tokens[i].Is("WITH") && tokens[i + 1].IsSymbol("(") && (tokens[i + 2].Is("NOLOCK") || tokens[i + 2].Is("ROWLOCK") || tokens[i + 2].Is("UPDLOCK") || tokens[i + 2].Is("READUNCOMMITTED")))
-                    tokens.RemoveRange(i, Matching(tokens, i + 1) - i + 1);
             }
         }
 
@@ -220,8 +199,6 @@ namespace System.Data.SqlClient
                 if (t.Kind == TokenKind.Variable)
                 {
                     if (t.Is("@@ROWCOUNT")) { variables.Add("@__rowcount"); output.Add("@__rowcount"); }
-                    else if (t.Is("@@IDENTITY")) output.Add("last_insert_rowid()");
-                    else if (t.Is("@@ERROR")) output.Add("0");
                     else
                     {
                         string name = t.Text.ToLowerInvariant();
@@ -243,15 +220,8 @@ namespace System.Data.SqlClient
                     case "ISNULL":
                         output.Add("ifnull(" + arg(0) + ", " + arg(1) + ")");
                         break;
-                    case "LEN":
-                        output.Add("length(rtrim(" + arg(0) + "))");
-                        break;
                     case "GETDATE":
-                    case "SYSDATETIME":
                         output.Add("(strftime(" + DateFormat + ", 'now', 'localtime'))");
-                        break;
-                    case "GETUTCDATE":
-                        output.Add("(strftime(" + DateFormat + ", 'now'))");
                         break;
                     case "SCOPE_IDENTITY":
                         output.Add("(last_insert_rowid())");
@@ -261,9 +231,6 @@ namespace System.Data.SqlClient
                         break;
                     case "DATEDIFF":
                         output.Add(DateDiff(Modifier(args[0]), arg(1), arg(2)));
-                        break;
-                    case "CAST":
-                        output.Add(Cast(args[0], variables));
                         break;
                     default:
                         output.Add(t.Text);
@@ -296,24 +263,8 @@ namespace System.Data.SqlClient
         /// <summary>DATEDIFF counts the boundaries of the unit crossed between the two dates.</summary>
         private static string DateDiff(string unit, string from, string to)
         {
-            if (unit == "years") return "(CAST(strftime('%Y', " + to + ") AS INTEGER) - CAST(strftime('%Y', " + from + ") AS INTEGER))";
-            if (unit == "months")
-                return "((CAST(strftime('%Y', " + to + ") AS INTEGER) - CAST(strftime('%Y', " + from + ") AS INTEGER)) * 12 + CAST(strftime('%m', " + to + ") AS INTEGER) - CAST(strftime('%m', " + from + ") AS INTEGER))";
             string truncate = DateTruncations[unit];
             return "CAST(round((julianday(strftime(" + truncate + ", " + to + ")) - julianday(strftime(" + truncate + ", " + from + "))) * " + UnitsPerDay[unit] + ") AS INTEGER)";
-        }
-
-        /// <summary>CAST to a date type keeps SQLite's text form of a datetime; the rest SQLite casts itself.</summary>
-        private static string Cast(List<Token> inner, ISet<string> variables)
-        {
-            int asIndex = inner.FindLastIndex(x => x.Is("AS"));
-            string type = inner[asIndex + 1].Bare.ToLowerInvariant();
-            string expression = Sub(inner.Take(asIndex).ToList(), variables);
-            if (type.StartsWith("date") || type == "smalldatetime") return "strftime(" + DateFormat + ", " + expression + ")";
-            if (type.Contains("char") || type.Contains("text")) return "CAST(" + expression + " AS TEXT)";
-            if (type == "float" || type == "real") return "CAST(" + expression + " AS REAL)";
-            if (type.Contains("int") || type == "bit") return "CAST(" + expression + " AS INTEGER)";
-            return "CAST(" + expression + " AS " + TSqlLexer.Join(inner.Skip(asIndex + 1)) + ")";
         }
     }
 }
