@@ -153,17 +153,7 @@ namespace System.Data.SqlClient
                 if (p.Value == null) scope.SentAsNull.Add(p.ParameterName);
                 else scope.Values[p.ParameterName] = p.Value;
             }
-            var statements = new List<object>();
-            for (int pos = 0; pos < tokens.Count;)
-            {
-                object statement = ParseStatement(tokens, ref pos);
-                if (statement != null) statements.Add(statement);
-            }
-            foreach (object statement in statements)
-            {
-                Execute(statement, scope);
-                if (scope.Returned) break;
-            }
+            RunStatements(tokens, scope);
             return result;
         }
 
@@ -193,17 +183,7 @@ namespace System.Data.SqlClient
                 else
                     throw new SqlException(201, "Procedure or function '" + routine.Name + "' expects parameter '" + declared.Name + "', which was not supplied.");
             }
-            var body = new List<object>();
-            for (int pos = 0; pos < routine.Body.Count;)
-            {
-                object statement = ParseStatement(routine.Body, ref pos);
-                if (statement != null) body.Add(statement);
-            }
-            foreach (object statement in body)
-            {
-                Execute(statement, scope);
-                if (scope.Returned) break;
-            }
+            RunStatements(routine.Body, scope);
             foreach (SqlParameter p in parameters.Items)
             {
                 if (p.Direction == ParameterDirection.ReturnValue) p.Value = scope.ReturnValue ?? 0;
@@ -211,6 +191,18 @@ namespace System.Data.SqlClient
                     p.Value = scope.Values[p.ParameterName];
             }
             return result;
+        }
+
+        /// <summary>Parses the whole text first, so a syntax error runs nothing, then runs it until RETURN.</summary>
+        private void RunStatements(List<Token> tokens, Scope scope)
+        {
+            var block = new Block();
+            for (int pos = 0; pos < tokens.Count;)
+            {
+                object statement = ParseStatement(tokens, ref pos);
+                if (statement != null) block.Statements.Add(statement);
+            }
+            Execute(block, scope);
         }
 
         private Routine LoadRoutine(string name, bool function)
