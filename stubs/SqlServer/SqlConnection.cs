@@ -42,11 +42,6 @@ namespace System.Data.SqlClient
             try
             {
                 connection.Open();
-                using (var pragma = connection.CreateCommand())
-                {
-                    pragma.CommandText = "PRAGMA journal_mode=WAL; PRAGMA busy_timeout=30000;";
-                    pragma.ExecuteNonQuery();
-                }
             }
             catch (SqliteException e)
             {

@@ -1,4 +1,6 @@
-// SQL Server stand-in: reads the rows a command produced, as the CLR types SQL Server hands back.
+// SQL Server stand-in: reads the rows a command produced, as the CLR types SQL Server hands back. The rows
+// are read to the end when the command runs, so no SQLite statement stays open and another connection can
+// write while this reader is in use.
 using System.Collections.Generic;
 using System.Globalization;
 
