@@ -20,6 +20,11 @@ namespace TELNELIO.Example
             if (Directory.Exists(server)) Directory.Delete(server, true);
             Directory.CreateDirectory(server);
 
+            var master = new SqlConnection("Data Source=" + server);
+            master.Open();
+            new SqlCommand("CREATE DATABASE [SafetyRally]", master).ExecuteNonQuery();
+            master.Close();
+
             var connection = new SqlConnection("Data Source=" + server + ";Initial Catalog=SafetyRally");
             connection.Open();
             string script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SafetyRally.sql"));

@@ -56,6 +56,12 @@ namespace TELNELIO.Tests
             new DALCartao(c).Delete();
             Assert.Throws<NotDeletedException>(() => new DALCartao(c).Delete());
             Assert.Throws<NotUpdatedException>(() => new DALCartao(c).Update());
+
+            // Text where SQL Server needs an integer stores nothing: the pin column, and the range's first number.
+            var badPin = new CartaoSIM { Numero = "962000002", HasPin = true, Pin = "12a4", StatusID = 1 };
+            Assert.Equal(245, Assert.Throws<DBMessage>(() => new DALCartao(badPin).Insert()).Number);
+            Assert.Equal(8114, Assert.Throws<DBMessage>(() => new DALCartao(null).InserirGama("96300A100", 2, "SIM", 1, false, null, 1)).Number);
+            Assert.DoesNotContain(new DALCartao(null).GetAllObjects().Cast<ICartaoSIM>(), k => k.Numero.StartsWith("96200") || k.Numero.StartsWith("9630"));
         }
 
         [Fact]

@@ -12,7 +12,8 @@ namespace TELNELIO.Tests
 {
     /// <summary>
     /// A fresh SafetyRally database in a temporary folder, made through the SQL Server stand-in by
-    /// running db/SafetyRally.sql batch by batch, with DALConnectionManager pointed at it.
+    /// CREATE DATABASE and db/SafetyRally.sql run in it batch by batch, with DALConnectionManager
+    /// pointed at it.
     /// </summary>
     public sealed class DatabaseFixture : IDisposable
     {
@@ -20,6 +21,10 @@ namespace TELNELIO.Tests
         {
             Server = Path.Combine(Path.GetTempPath(), "safetyrally-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Server);
+            var master = new SqlConnection("Data Source=" + Server);
+            master.Open();
+            new SqlCommand("CREATE DATABASE [SafetyRally]", master).ExecuteNonQuery();
+            master.Close();
             string script = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "SafetyRally.sql"));
             foreach (string batch in Regex.Split(script, @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
                 if (batch.Trim().Length > 0) Execute(batch);

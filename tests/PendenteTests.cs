@@ -135,6 +135,7 @@ namespace TELNELIO.Tests
             Assert.Throws<NotUpdatedException>(() => new DALLogComunicacao(a).Update());
             b.EtapaID = 2;
             Assert.Throws<NotDeletedException>(() => new DALLogComunicacao(b).Delete());
+            Assert.Equal(1014, Assert.Throws<DBMessage>(() => new DALLogComunicacao(null).GetLogComunicacaoByLastIDs(10, 1, a.PK_ID, -1)).Number);
         }
 
         [Fact]

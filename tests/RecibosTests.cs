@@ -44,6 +44,7 @@ namespace TELNELIO.Tests
         {
             DALConnectionManager.TestarLigacao(db.Server, "SafetyRally", "sa", "x");
             Assert.Throws<CannotConnectException>(() => DALConnectionManager.TestarLigacao(db.Server + "-missing", "SafetyRally", null, null));
+            Assert.Throws<CannotConnectException>(() => DALConnectionManager.TestarLigacao(db.Server, "BaseQueNaoExiste", null, null));
         }
 
         [Fact]

@@ -32,9 +32,12 @@ namespace System.Data.SqlClient
         {
             if (string.IsNullOrEmpty(server) || !Directory.Exists(server))
                 throw new SqlException(53, "A network-related error occurred while establishing a connection to SQL Server. The server was not found or was not accessible.");
+            string name = string.IsNullOrEmpty(database) ? "master" : database;
             var builder = new SqliteConnectionStringBuilder
             {
-                DataSource = Path.Combine(server, (string.IsNullOrEmpty(database) ? "master" : database) + ".sqlite"),
+                DataSource = DatabaseFile(name),
+                // A named database must exist (CREATE DATABASE makes it); the server's own, master, is made on first use.
+                Mode = name == "master" ? SqliteOpenMode.ReadWriteCreate : SqliteOpenMode.ReadWrite,
                 ForeignKeys = true,
                 DefaultTimeout = 30,
             };
@@ -49,7 +52,19 @@ namespace System.Data.SqlClient
                 throw new SqlException(4060, "Cannot open database \"" + database + "\" requested by the login. " + e.Message, e);
             }
             Sqlite = connection;
+            SqlValues.AddFunctions(connection);
         }
+
+        /// <summary>CREATE DATABASE: a new database file in the server's folder (an empty file is an empty SQLite database).</summary>
+        internal void CreateDatabase(string name)
+        {
+            string file = DatabaseFile(name);
+            if (File.Exists(file))
+                throw new SqlException(1801, "Database '" + name + "' already exists. Choose a different database name.");
+            File.Create(file).Dispose();
+        }
+
+        private string DatabaseFile(string name) => Path.Combine(server, name + ".sqlite");
 
         public void Close()
         {

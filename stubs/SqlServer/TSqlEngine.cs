@@ -83,6 +83,30 @@ namespace System.Data.SqlClient
             }
         }
 
+        /// <summary>The integer types, whose conversion from text SQL Server checks and SQLite does not.</summary>
+        public static readonly HashSet<string> IntegerTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "int", "bigint", "smallint", "tinyint" };
+
+        /// <summary>
+        /// SQL Server's checks that SQLite lacks, as functions the translated SQL calls: __top_rows(n) for
+        /// TOP's row count, __as_integer(value, type) for a value cast to, or stored in, an integer type.
+        /// Their messages become SQL Server's error numbers (TSqlEngine.Translate).
+        /// </summary>
+        public static void AddFunctions(SqliteConnection connection)
+        {
+            connection.CreateFunction("__top_rows", (long rows) => rows >= 0 ? rows : throw new ArgumentException("A TOP or FETCH clause contains an invalid value."), true);
+            connection.CreateFunction("__as_integer", (object value, string type) => ToInteger(value, type), true);
+        }
+
+        /// <summary>Text must be a whole number, as SQL Server converts it; other values are left to SQLite's CAST.</summary>
+        private static object ToInteger(object value, string type)
+        {
+            if (!(value is string text)) return value;
+            if (long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out long number)) return number;
+            throw new FormatException(type == "bigint"
+                ? "Error converting data type varchar to bigint."
+                : "Conversion failed when converting the varchar value '" + text + "' to data type " + type + ".");
+        }
+
         public static object ToSqlite(object value)
         {
             switch (value)
@@ -376,6 +400,10 @@ namespace System.Data.SqlClient
             {
                 SelectAssign(s, scope);
             }
+            else if (first.Is("CREATE") && s.Count > 2 && s[1].Is("DATABASE"))
+            {
+                connection.CreateDatabase(s[2].Bare);
+            }
             else if (first.Is("CREATE") && s.Count > 1 && s[1].Is("TABLE"))
             {
                 RunStatement(TSqlTranslator.TranslateCreateTable(s), scope, null);
@@ -540,6 +568,9 @@ namespace System.Data.SqlClient
                 case 787: case 275: return new SqlException(547, "The statement conflicted with a FOREIGN KEY or CHECK constraint. " + message, e);
                 case 1299: return new SqlException(515, "Cannot insert the value NULL into a column that does not allow nulls. " + message, e);
             }
+            if (e.Message.Contains("Conversion failed")) return new SqlException(245, message, e);
+            if (e.Message.Contains("Error converting data type")) return new SqlException(8114, message, e);
+            if (e.Message.Contains("TOP or FETCH")) return new SqlException(1014, message, e);
             if (e.Message.Contains("no such table")) return new SqlException(208, "Invalid object name. " + message, e);
             if (e.Message.Contains("no such column")) return new SqlException(207, "Invalid column name. " + message, e);
             if (e.Message.Contains("no such function")) return new SqlException(195, "Not a recognized built-in function name. " + message, e);

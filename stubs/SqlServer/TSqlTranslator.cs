@@ -45,7 +45,10 @@ namespace System.Data.SqlClient
             return string.Join(" ", output);
         }
 
-        /// <summary>CREATE TABLE: an IDENTITY key becomes SQLite's own, text columns compare without case.</summary>
+        /// <summary>
+        /// CREATE TABLE: an IDENTITY key becomes SQLite's own, text columns compare without case, and an
+        /// integer column refuses text that is not a whole number.
+        /// </summary>
         public static List<Token> TranslateCreateTable(List<Token> tokens)
         {
             int open = tokens.FindIndex(t => t.IsSymbol("("));
@@ -76,6 +79,8 @@ namespace System.Data.SqlClient
                 if (def[1].Bare.ToLowerInvariant().Contains("char"))
                     result.AddRange(new[] { new Token(TokenKind.Word, "COLLATE"), new Token(TokenKind.Word, "NOCASE") });
                 result.AddRange(def.Skip(afterType));
+                if (SqlValues.IntegerTypes.Contains(def[1].Bare))
+                    result.AddRange(TSqlLexer.Lex("CHECK (__as_integer(" + def[0].Text + ", '" + def[1].Bare.ToLowerInvariant() + "') IS NOT NULL OR " + def[0].Text + " IS NULL)"));
             }
             result.Add(tokens[close]);
             return result;
@@ -152,7 +157,7 @@ namespace System.Data.SqlClient
             }
         }
 
-        /// <summary>SELECT TOP n / TOP (n) ... becomes SELECT ... LIMIT n, at the end of that SELECT.</summary>
+        /// <summary>SELECT TOP n / TOP (n) ... becomes SELECT ... LIMIT __top_rows(n), at the end of that SELECT.</summary>
         private static void TopToLimit(List<Token> tokens)
         {
             for (int i = 0; i < tokens.Count; i++)
@@ -162,7 +167,7 @@ namespace System.Data.SqlClient
                 if (top < tokens.Count && (tokens[top].Is("DISTINCT") || tokens[top].Is("ALL"))) top++;
                 if (top >= tokens.Count || !tokens[top].Is("TOP")) continue;
                 int countEnd = tokens[top + 1].IsSymbol("(") ? Matching(tokens, top + 1) + 1 : top + 2;
-                var limit = new List<Token> { new Token(TokenKind.Word, "LIMIT"), new Token(TokenKind.Symbol, "(") };
+                var limit = new List<Token> { new Token(TokenKind.Word, "LIMIT"), new Token(TokenKind.Word, "__top_rows"), new Token(TokenKind.Symbol, "(") };
                 limit.AddRange(tokens.Skip(top + 1).Take(countEnd - top - 1));
                 limit.Add(new Token(TokenKind.Symbol, ")"));
                 tokens.RemoveRange(top, countEnd - top);
@@ -228,6 +233,10 @@ namespace System.Data.SqlClient
                         break;
                     case "DATEADD":
                         output.Add("strftime(" + DateFormat + ", " + arg(2) + ", (" + arg(1) + ") || ' " + Modifier(args[0]) + "')");
+                        break;
+                    case "CAST" when args[0].Count > 2 && args[0][args[0].Count - 2].Is("AS") && SqlValues.IntegerTypes.Contains(args[0][args[0].Count - 1].Bare):
+                        string type = args[0][args[0].Count - 1].Bare.ToLowerInvariant();
+                        output.Add("CAST(__as_integer(" + Sub(args[0].GetRange(0, args[0].Count - 2), variables) + ", '" + type + "') AS " + type + ")");
                         break;
                     case "DATEDIFF":
                         output.Add(DateDiff(Modifier(args[0]), arg(1), arg(2)));
