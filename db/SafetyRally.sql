@@ -1785,7 +1785,7 @@ CREATE TABLE [dbo].[Cartao] (
     [cartaoID] int IDENTITY(1,1) NOT NULL PRIMARY KEY,
     [numero] varchar(50) NULL UNIQUE,
     [designacao] varchar(100) NULL,
-    [pin] int NULL,
+    [pin] varchar(20) NULL,
     [temPin] bit NULL,
     [estadoCartaoID] int NULL
 );
@@ -2396,20 +2396,22 @@ WHERE u.[dataultimomovimento] IS NULL OR u.[dataultimomovimento] < u.[dataultima
 GO
 
 -- Vehicles whose latest position (GPS or SMS) in a race stage came without a GPS fix (no
--- satellites), with the time of that position.
+-- satellites), with the time of that position and the vehicle's participation state.
 CREATE VIEW [dbo].[ultimasPosicoesSemGPS] AS
 WITH [Posicoes] AS (
     SELECT [provaID], [etapaID], [veiculoID], [data], [satelites] FROM [RotaGPS]
     UNION ALL
     SELECT [provaID], [etapaID], [veiculoID], [data], [satelites] FROM [RotaSMS]
 )
-SELECT x.[provaID] AS [provaid], x.[etapaID] AS [etapaid], x.[veiculoID] AS [veiculoid], MAX(x.[data]) AS [data]
+SELECT x.[provaID] AS [provaid], x.[etapaID] AS [etapaid], x.[veiculoID] AS [veiculoid], MAX(x.[data]) AS [data],
+    p.[estadoParticipacaoID] AS [estadoparticipacaoid]
 FROM [Posicoes] x
+JOIN [ParticipacaoProva] p ON p.[ProvaID] = x.[provaID] AND p.[VeiculoID] = x.[veiculoID]
 WHERE ISNULL(x.[satelites], 0) = 0
     AND NOT EXISTS (SELECT 1 FROM [Posicoes] y
         WHERE y.[provaID] = x.[provaID] AND y.[etapaID] = x.[etapaID] AND y.[veiculoID] = x.[veiculoID]
             AND y.[data] > x.[data])
-GROUP BY x.[provaID], x.[etapaID], x.[veiculoID];
+GROUP BY x.[provaID], x.[etapaID], x.[veiculoID], p.[estadoParticipacaoID];
 GO
 
 -- ---------------------------------------------------------------------------------------------

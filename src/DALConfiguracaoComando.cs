@@ -492,7 +492,7 @@ namespace TELNELIO
                 }
                 
                 //for each parameter associated with this comando delete it for after insert it.
-                foreach (IConfiguracaoParametro configuracaoParametro in parameters)
+                foreach (IConfiguracaoParametro configuracaoParametro in new DALConfiguracaoParametro(null).GetConfiguracaoParametrosByComandoID(configuracaoComando.ComandoID, configuracaoComando.ProtocoloID, configuracaoComando.ListaID))
                 {
                     cmdText = "[dbo].[ApagarConfiguracaoParametro]";
 
@@ -516,8 +516,9 @@ namespace TELNELIO
                 
                 }
                 
-                // Re-inserts the same list with the new values. Since the deletes came first,
-                // re-inserting a key that was just deleted in this transaction does not clash.
+                // Inserts the new list, so parameters left out of it stay deleted. Since the deletes
+                // came first, re-inserting a key that was just deleted in this transaction does not
+                // clash.
                 foreach (IConfiguracaoParametro configuracaoParametro in parameters)
                 {
                     cmdText = "[dbo].[InserirConfiguracaoParametro]";

@@ -446,8 +446,9 @@ namespace TELNELIO
                     iterator3 = iterator2.Current.SelectChildren("RotaSMSPosition", "");
 
                     // IDENTITY_INSERT is switched on in the same batch so the exported ID keeps
-                    // its value, which later deletion by PK_ID relies on.
-                    command = "SET IDENTITY_INSERT RotaSMS ON; INSERT INTO RotaSMS (ID, VeiculoID, ProvaID, SafetyBoxID, EtapaID, data, latitude, longitude, velocidade, rumo, altitude, satelites, inputs, outputs, customInput_1, customInput_2, razaoSMSID) VALUES(@ID, @VeiculoID, @ProvaID, @SafetyBoxID, @EtapaID, @data, @latitude, @longitude, @velocidade, @rumo, @altitude, @satelites, @inputs, @outputs, @customInput_1, @customInput_2, @razaoSMSID)";
+                    // its value, which later deletion by PK_ID relies on, and off again after
+                    // it, since a session may have it on for one table only.
+                    command = "SET IDENTITY_INSERT RotaSMS ON; INSERT INTO RotaSMS (ID, VeiculoID, ProvaID, SafetyBoxID, EtapaID, data, latitude, longitude, velocidade, rumo, altitude, satelites, inputs, outputs, customInput_1, customInput_2, razaoSMSID) VALUES(@ID, @VeiculoID, @ProvaID, @SafetyBoxID, @EtapaID, @data, @latitude, @longitude, @velocidade, @rumo, @altitude, @satelites, @inputs, @outputs, @customInput_1, @customInput_2, @razaoSMSID); SET IDENTITY_INSERT RotaSMS OFF";
                     
                     while (iterator3.MoveNext())
                     {
@@ -484,7 +485,7 @@ namespace TELNELIO
 
                     // As with RotaSMS, exported IDs are written as they are; an ID already present
                     // in the table makes the insert fail and rolls back the whole import.
-                    command = "SET IDENTITY_INSERT RotaGPS ON; INSERT INTO RotaGPS (ID, VeiculoID, ProvaID, SafetyBoxID, EtapaID, data, latitude, longitude, velocidade, rumo, altitude, satelites, inputs, outputs, customInput_1, customInput_2, logComunicacaoID, sensores, cobertura) VALUES(@ID, @VeiculoID, @ProvaID, @SafetyBoxID, @EtapaID, @data, @latitude, @longitude, @velocidade, @rumo, @altitude, @satelites, @inputs, @outputs, @customInput_1, @customInput_2, @logComunicacaoID, @sensores, @cobertura)";
+                    command = "SET IDENTITY_INSERT RotaGPS ON; INSERT INTO RotaGPS (ID, VeiculoID, ProvaID, SafetyBoxID, EtapaID, data, latitude, longitude, velocidade, rumo, altitude, satelites, inputs, outputs, customInput_1, customInput_2, logComunicacaoID, sensores, cobertura) VALUES(@ID, @VeiculoID, @ProvaID, @SafetyBoxID, @EtapaID, @data, @latitude, @longitude, @velocidade, @rumo, @altitude, @satelites, @inputs, @outputs, @customInput_1, @customInput_2, @logComunicacaoID, @sensores, @cobertura); SET IDENTITY_INSERT RotaGPS OFF";
 
                     while (iterator3.MoveNext())
                     {

@@ -103,6 +103,7 @@ namespace TELNELIO.Tests
         public void Vehicles_without_GPS_are_those_whose_latest_position_has_no_fix()
         {
             DateTime t = new DateTime(2024, 5, 1, 10, 0, 0);
+            Participa(7, 1, NaProva);
             Posicao("RotaGPS", 7, 1, 1, t, satelites: 8); Posicao("RotaSMS", 7, 1, 1, t.AddMinutes(1), satelites: 0);
             Posicao("RotaGPS", 7, 1, 2, t, satelites: 0); Posicao("RotaGPS", 7, 1, 2, t.AddMinutes(1), satelites: 6);
             Posicao("RotaGPS", 7, 2, 3, t, satelites: 0);

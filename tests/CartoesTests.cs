@@ -30,6 +30,7 @@ namespace TELNELIO.Tests
         {
             ICartaoSIM a = AddCartao("961000001", "Vodafone 1", "1234");
             ICartaoSIM b = AddCartao("961000002", "Vodafone 2", null);
+            Assert.Equal("0123", AddCartao("961000003", "Vodafone 3", "0123").Pin);
 
             ICartaoSIM read = new DALCartao(null).GetCartaoByID(a.PK_ID);
             Assert.Equal(("961000001", "Vodafone 1", true, "1234", 1), (read.Numero, read.Nome, read.HasPin, read.Pin, read.StatusID));
@@ -57,9 +58,7 @@ namespace TELNELIO.Tests
             Assert.Throws<NotDeletedException>(() => new DALCartao(c).Delete());
             Assert.Throws<NotUpdatedException>(() => new DALCartao(c).Update());
 
-            // Text where SQL Server needs an integer stores nothing: the pin column, and the range's first number.
-            var badPin = new CartaoSIM { Numero = "962000002", HasPin = true, Pin = "12a4", StatusID = 1 };
-            Assert.Equal(245, Assert.Throws<DBMessage>(() => new DALCartao(badPin).Insert()).Number);
+            // Text where SQL Server needs an integer stores nothing: the range's first number.
             Assert.Equal(8114, Assert.Throws<DBMessage>(() => new DALCartao(null).InserirGama("96300A100", 2, "SIM", 1, false, null, 1)).Number);
             Assert.DoesNotContain(new DALCartao(null).GetAllObjects().Cast<ICartaoSIM>(), k => k.Numero.StartsWith("96200") || k.Numero.StartsWith("9630"));
         }

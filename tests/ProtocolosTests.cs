@@ -234,6 +234,9 @@ namespace TELNELIO.Tests
 
             new DALConfiguracaoComando(gps).SafeUpdateWithParameters(new List<IConfiguracaoParametro> { Valor(1, 10, 1, "60"), Valor(1, 10, 2, "off") });
             Assert.Equal(new[] { "1=60", "2=off" }, Valores(1, 10));
+            // The list replaces the parameters: one not stored yet is added, one left out is removed.
+            new DALConfiguracaoComando(gps).SafeUpdateWithParameters(new List<IConfiguracaoParametro> { Valor(1, 10, 1, "90"), Valor(1, 10, 3, "sim") });
+            Assert.Equal(new[] { "1=90", "3=sim" }, Valores(1, 10));
             new DALConfiguracaoComando(sms).Delete();
 
             var all = new DALConfiguracaoComando(null).GetAllObjects().Cast<IConfiguracaoComando>().Select(c => (c.ListaID, c.ComandoID)).ToList();
@@ -261,10 +264,9 @@ namespace TELNELIO.Tests
             Assert.DoesNotContain(12, new DALConfiguracaoComando(null).GetConfiguracaoComandoByConfigID(3, 41).Cast<IConfiguracaoComando>().Select(c => c.ComandoID));
             Assert.Empty(Valores(3, 12));
 
-            // SafeUpdateWithParameters rewrites the parameters already in the list; one that is not
-            // there yet makes the whole update fail and keeps the old values.
-            Assert.Throws<NotDeletedException>(() => new DALConfiguracaoComando(cmd).SafeUpdateWithParameters(
-                new List<IConfiguracaoParametro> { Valor(3, 10, 1, "60"), Valor(3, 10, 2, "novo") }));
+            // A parameter given twice: the update is rolled back and the old values are kept.
+            Assert.Equal(2627, Assert.Throws<DBMessage>(() => new DALConfiguracaoComando(cmd).SafeUpdateWithParameters(
+                new List<IConfiguracaoParametro> { Valor(3, 10, 1, "60"), Valor(3, 10, 1, "novo") })).Number);
             Assert.Equal(new[] { "1=30" }, Valores(3, 10));
         }
 

@@ -330,7 +330,11 @@ namespace TELNELIO.Tests
             Assert.Equal(new[] { 1, 2 }, Veiculos(new DALParticipacoesProva(null).GetParticipacaoProvaByProvaID(prova)));
             // A window without a vehicle breaks NOT NULL.
             var semVeiculo = new LimitacaoRota { ProvaID = 901, EtapaID = 2, VeiculoID = int.MinValue, PilotoID = 1, HoraInicio = Dia, HoraFIm = Dia };
+            var janela = new LimitacaoRota { ProvaID = 901, EtapaID = 2, VeiculoID = 5, PilotoID = 1, HoraInicio = Dia, HoraFIm = Dia };
+            new DALLimitacaoRota().Update(new List<ILimitacaoRota> { janela }, 901, 2);
             Assert.Equal(515, Assert.Throws<DBMessage>(() => new DALLimitacaoRota().Update(new List<ILimitacaoRota> { semVeiculo }, 901, 2)).Number);
+            // The failed replacement is undone: the stage keeps its window.
+            Assert.Single(new DALLimitacaoRota().GetLimitacaoRotaByVeiculoID(901, 5));
         }
     }
 }

@@ -43,6 +43,10 @@ namespace TELNELIO.Tests
         public void Connection_settings_reach_the_database_or_fail_to_connect()
         {
             DALConnectionManager.TestarLigacao(db.Server, "SafetyRally", "sa", "x");
+            // A password with a semicolon is a value, not the end of a setting.
+            DALConnectionManager.TestarLigacao(db.Server, "SafetyRally", "sa", "x;y");
+            DALConnectionManager.Password = "x;y";
+            Assert.NotNull(new DALBanco(null).GetAllObjects());
             Assert.Throws<CannotConnectException>(() => DALConnectionManager.TestarLigacao(db.Server + "-missing", "SafetyRally", null, null));
             Assert.Throws<CannotConnectException>(() => DALConnectionManager.TestarLigacao(db.Server, "BaseQueNaoExiste", null, null));
         }

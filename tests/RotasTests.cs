@@ -180,14 +180,14 @@ namespace TELNELIO.Tests
         }
 
         [Fact]
-        public void Approx_rota_id_is_the_closest_longitude_first()
+        public void Approx_rota_id_is_the_nearest_point()
         {
             AddGps(501, 32, 1, 0, 5, 2.1);
             AddGps(502, 32, 1, 1, 1, 2.2);
             AddGps(503, 32, 1, 2, 1, 3.0);
             AddGps(504, 32, 2, 0, 1, 2.0);
 
-            Assert.Equal(501, new DALMarco(null).GetApproxRotaID(32, 1, 1, 2).PK_ID);
+            Assert.Equal(502, new DALMarco(null).GetApproxRotaID(32, 1, 1, 2).PK_ID);
             Assert.Equal(503, new DALMarco(null).GetApproxRotaID(32, 1, 1, 2.9).PK_ID);
             Assert.Equal(0, new DALMarco(null).GetApproxRotaID(32, 9, 1, 2).PK_ID);
         }
@@ -298,9 +298,9 @@ namespace TELNELIO.Tests
         [Fact]
         public void Infraccoes_by_zone_and_participants()
         {
-            // three zones, so that zone 3 exists only in this race (the participants query looks
-            // the zone up by its id alone)
+            // zone 1 of race 51 covers positions 1 to 5; zone 1 of race 52 covers the others
             new DALZonaRadar(Zona(51, 1, "Z0", 1, 5)).Insert();
+            new DALZonaRadar(Zona(52, 1, "Z0", 10, 40)).Insert();
             new DALZonaRadar(Zona(51, 1, "Z1", 10, 20)).Insert();
             new DALZonaRadar(Zona(51, 1, "Z2", 30, 40)).Insert();
             db.Execute("INSERT INTO ParticipacaoProva (PilotoID, EquipaID, SafetyBoxID, VeiculoID, ProvaID, estadoParticipacaoID) VALUES " +
@@ -316,6 +316,7 @@ namespace TELNELIO.Tests
             Assert.Equal(new[] { 12, 18 }, dal.GetInfraccoesByZonaParticipante(51, 1, 2, 7, 1).Cast<IInfraccao>().Select(i => i.ZonaID).OrderBy(z => z));
             Assert.Equal(new[] { (7, 11), (8, 12) },
                 dal.GetParticipacaoProvaComInfraccoes(51, 1, 3).Cast<IParticipacaoProva>().Select(p => (p.VeiculoID, p.SafetyBoxID)).OrderBy(p => p));
+            Assert.Empty(dal.GetParticipacaoProvaComInfraccoes(51, 1, 1));
 
             Assert.Equal("Erro ao obter posições", Assert.Throws<Exception>(() => dal.GetInfraccoesByZonaParticipante(51, 1, 9, 7, 1)).Message);
         }

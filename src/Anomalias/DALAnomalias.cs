@@ -194,7 +194,7 @@ namespace TELNELIO.Anomalias
                 SqlCommand cmd = new SqlCommand(
 
                     "SET TRANSACTION ISOLATION LEVEL READ UNCOMMITTED; " +
-                    "select veiculoid, data from ultimasPosicoesSemGPS where provaid = @provaID and etapaid = @etapaID order by veiculoid"
+                    "select veiculoid, data from ultimasPosicoesSemGPS where provaid = @provaID and etapaid = @etapaID and estadoparticipacaoid = @estado order by veiculoid"
                     , conn);
 
                 cmd.Parameters.AddWithValue("@provaID", DBNullValidator.DBNull(provaid));

@@ -215,9 +215,8 @@ namespace TELNELIO.Cartoes {
                         sim.Numero = dataReader.GetString(1);
                         sim.Nome = dataReader.GetString(2);
                         sim.HasPin = dataReader.GetBoolean(4);
-                        // The PIN column is read as an integer and converted to a string, so any
-                        // leading zeros are lost. For example, a stored 0123 comes back as "123".
-                        sim.Pin = dataReader.GetInt32(3).ToString();
+                        // The PIN column is text, so leading zeros are kept: 0123 comes back as "0123".
+                        sim.Pin = dataReader.GetString(3);
                         sim.StatusID = dataReader.GetInt32(5);
                         cardList.Add(sim);
 					}
@@ -335,8 +334,8 @@ namespace TELNELIO.Cartoes {
                         card.Numero = dataReader.GetString(1);
                         card.Nome = dataReader.GetString(2);                      
                         card.HasPin = dataReader.GetBoolean(4);
-                        // This shares the integer PIN conversion used by GetAllObjects.
-                        card.Pin = dataReader.GetInt32(3).ToString();
+                        // The PIN is read as text, as in GetAllObjects.
+                        card.Pin = dataReader.GetString(3);
                         card.StatusID = dataReader.GetInt32(5);
                         this.log.Debug(String.Format("Simcard found ID {0}", card.PK_ID));
                     }

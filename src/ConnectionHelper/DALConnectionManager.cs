@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Data.SqlClient;
 
 using SRODL.Exceptions;
@@ -18,6 +19,8 @@ namespace TELNELIO.ConnectionHelper
         /// Class instance
         /// </summary>
         private static DALConnectionManager sqlCon = null;
+
+        private static readonly object instanceLock = new object();
 
         /// <summary>
         /// Each field holds a full connection-string fragment, such as "Data Source=srv", not the
@@ -114,13 +117,15 @@ namespace TELNELIO.ConnectionHelper
             get
             {
                 // Settings that were never set are left out, so SqlConnection applies its own
-                // defaults for them. Each read returns a new, unopened connection.
-                String connectionString = (dbServer != null ? (dbServer + ";") : "")
-                + (dbName != null ? (dbName + ";") : "")
-                + (dbUser != null ? (dbUser + ";") : "")
-                + (dbPass != null ? dbPass : "");
+                // defaults for them. The builder quotes each value, so a ';' in it stays part of
+                // the value. Each read returns a new, unopened connection.
+                DbConnectionStringBuilder connectionString = new DbConnectionStringBuilder();
+                if (dbServer != null) connectionString.Add("Data Source", ServerName);
+                if (dbName != null) connectionString.Add("Initial Catalog", DatabaseName);
+                if (dbUser != null) connectionString.Add("User ID", UserName);
+                if (dbPass != null) connectionString.Add("Password", Password);
 
-                return new SqlConnection(connectionString);
+                return new SqlConnection(connectionString.ConnectionString);
             }
         }
 
@@ -141,11 +146,13 @@ namespace TELNELIO.ConnectionHelper
         /// </summary>
         public static DALConnectionManager GetInstance()
         {
-            // This lazy creation has no lock, so two threads arriving first can each build an
-            // instance.
-            if (sqlCon == null)
+            // The lock keeps two threads arriving first from each building an instance.
+            lock (instanceLock)
             {
-                sqlCon = new DALConnectionManager();
+                if (sqlCon == null)
+                {
+                    sqlCon = new DALConnectionManager();
+                }
             }
 
             return sqlCon;
@@ -162,14 +169,15 @@ namespace TELNELIO.ConnectionHelper
         {
             // Builds the same shape of string as Connection but from the arguments, without
             // touching the stored settings.
-            String connectionString = (server != null ? ("Data Source=" + server + ";") : "")
-                                    + (database != null ? ("Initial Catalog=" + database + ";") : "")
-                                    + (username != null ? ("User ID=" + username + ";") : "")
-                                    + (password != null ? "Password=" + password : "");
+            DbConnectionStringBuilder connectionString = new DbConnectionStringBuilder();
+            if (server != null) connectionString.Add("Data Source", server);
+            if (database != null) connectionString.Add("Initial Catalog", database);
+            if (username != null) connectionString.Add("User ID", username);
+            if (password != null) connectionString.Add("Password", password);
 
             try
             {
-                SqlConnection myConnection = new SqlConnection(connectionString);
+                SqlConnection myConnection = new SqlConnection(connectionString.ConnectionString);
                 myConnection.Open();
                 myConnection.Close();
             }

@@ -181,9 +181,7 @@ namespace TELNELIO.Provas
                 /*Processamento dos valores de retorno*/
                 if (pRetorno != 1)
                 {
-                    // The entity name given to the exception differs in spelling from the one used
-                    // by Insert and Update.
-                    throw new NotDeletedException("ConfigSBDewtalhe");
+                    throw new NotDeletedException("ConfigSBDetalhe");
                 }
                 log.DebugFormat("ConfigSBDetalhe [{0}] delete succedded", pConfigSBDetalhe.ParametroID);
             }

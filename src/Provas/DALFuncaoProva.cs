@@ -167,9 +167,7 @@ namespace TELNELIO.Provas
                 /*Processamento dos valores de retorno*/
                 if (pRetorno != 1)
                 {
-                    // The entity name passed to the exception differs from the FuncaoProva name
-                    // used in the other methods.
-                    throw new NotDeletedException("Indicativo");
+                    throw new NotDeletedException("FuncaoProva");
                 }
                 log.DebugFormat("FuncaoProva [{0}] delete succedded", pFuncao.FuncaoID);
             }

@@ -99,6 +99,7 @@ namespace TELNELIO.Provas
         public void Update(List<ILimitacaoRota> nova, int provaID, int etapaID)
         {
             SqlConnection myConnection = null;
+            SqlTransaction transaction = null;
 
             try
             {
@@ -115,11 +116,16 @@ namespace TELNELIO.Provas
                 {
                     throw new CannotConnectException(e);
                 }
-                
+
+                // The delete and every insert share this transaction, so a failed insert also
+                // undoes the delete.
+                transaction = myConnection.BeginTransaction();
+
                 // Only the provaID and etapaID arguments choose which rows are deleted. The
                 // inserted rows take their ids from each item, so items should carry the same
                 // ProvaID and EtapaID.
                 SqlCommand command = new SqlCommand("DELETE from dbo.LimitacaoHorasRota where provaid = @provaID and  etapaid = @etapaID", myConnection);
+                command.Transaction = transaction;
                 command.Parameters.AddWithValue("@provaID", DBNullValidator.DBNull(provaID));
                 command.Parameters.AddWithValue("@etapaID", DBNullValidator.DBNull(etapaID));
                 command.ExecuteNonQuery();
@@ -129,6 +135,7 @@ namespace TELNELIO.Provas
                     // Seq is not in the column list, so Sequencia from the item is not written by
                     // this insert.
                     command = new SqlCommand("insert into dbo.LimitacaoHorasRota (provaid, etapaid, veiculoid, pilotoid, hini, hfim) values(@provaID, @etapaID, @veiculoID, @pilotoID, @hini, @hfim)", myConnection);
+                    command.Transaction = transaction;
 
                     // Int32.MinValue in PilotoID is stored as -1. This also changes the caller's
                     // object, so after Update the item reads -1.
@@ -146,8 +153,8 @@ namespace TELNELIO.Provas
                     int retVal = -1;
 
                     // ExecuteNonQuery returns the number of affected rows here, so each insert
-                    // must affect exactly 1 row. Otherwise NotInsertedException is thrown partway
-                    // through the list, after the delete and any earlier inserts have already run.
+                    // must affect exactly 1 row. Otherwise NotInsertedException is thrown and the
+                    // delete and any earlier inserts are rolled back.
                     retVal = command.ExecuteNonQuery();
 
                     if (retVal != 1)
@@ -155,13 +162,21 @@ namespace TELNELIO.Provas
                         throw new NotInsertedException("Participacao Prova");
                     }
                 }
+
+                transaction.Commit();
             }
             catch (SqlException e)
             {
+                if (transaction != null)
+                    transaction.Rollback();
+
                 throw new DBMessage(e.Number);
             }
             catch (Exception)
             {
+                if (transaction != null)
+                    transaction.Rollback();
+
                 throw;
             }
             finally

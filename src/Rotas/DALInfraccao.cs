@@ -731,13 +731,13 @@ namespace TELNELIO.Rotas
 
                 // The subquery collects the distinct vehicles that have an infraction in the stage
                 // with a ZonaID inside the zone's position range. The outer query returns the
-                // participation rows for those vehicles in the event. The zone lookup is filtered
-                // by zone id only, not by event or stage.
+                // participation rows for those vehicles in the event. The zone is looked up in the
+                // same event and stage.
                 String strSql = "select pilotoid, equipaid, safetyboxid, veiculoid, provaid, estadoparticipacaoid "
 								+"from participacaoprova "
 								+"where provaid = @ProvaID and veiculoID in ( select distinct I.veiculoid "
 								+"from infraccoes I, "
-								+"( select posicaoinicio as Ini, posicaofim as Fim from zonaradar where zonaid = @ZonaID ) R "
+								+"( select posicaoinicio as Ini, posicaofim as Fim from zonaradar where zonaid = @ZonaID and provaid = @ProvaID and etapaid = @EtapaID ) R "
 								+"where I.provaid = @ProvaID "
 								+"and i.etapaid = @EtapaID "
 								+"and I.zonaid >= R.Ini "

@@ -668,8 +668,8 @@ namespace TELNELIO.Rotas
       }
 
       /// <summary>
-      /// Returns the recorded route point of the given event and stage that comes first in the
-      /// longitude-then-latitude order below. Only PK_ID is filled on the returned object.
+      /// Returns the recorded route point of the given event and stage that is nearest to the
+      /// given coordinates. Only PK_ID is filled on the returned object.
       /// </summary>
       public IRotaGPS  GetApproxRotaID(int ProvaID, int EtapaID, double latitude, double longitude)
       {
@@ -690,17 +690,16 @@ namespace TELNELIO.Rotas
                   throw new CannotConnectException(ex);
               }
 
-              // Rows are sorted by the squared longitude difference first; the squared latitude
-              // difference only breaks ties. For a target at latitude 1, longitude 2, a row at (5,
-              // 2.1) has dif1 0.01 and comes before a row at (1, 2.2) with dif1 0.04, even though
-              // the second row lies on the same latitude.
+              // Rows are sorted by the sum of the squared longitude and latitude differences. For a
+              // target at latitude 1, longitude 2, a row at (1, 2.2) (sum 0.04) comes before a row
+              // at (5, 2.1) (sum 16.01).
               string approxID = @" select ID,  " +
                 "(longitude - (@long)) * (longitude - (@long))  as dif1,  " +
                 "(latitude - @lat) * ( latitude - @lat ) as dif2, " +
                 "latitude, longitude " +
                 " from rotagps " +
                 " where provaid = @provaID and etapaid = @etapaID " +
-                " order by dif1, dif2 ";
+                " order by (longitude - (@long)) * (longitude - (@long)) + (latitude - @lat) * ( latitude - @lat ) ";
 
               SqlCommand cmd = new SqlCommand(approxID, cn);
               cmd.Parameters.AddWithValue("@provaID", ProvaID);

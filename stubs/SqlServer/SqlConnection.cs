@@ -1,4 +1,5 @@
 // SQL Server stand-in: a connection to a "server" that is a folder, whose databases are SQLite files in it.
+using System.Data.Common;
 using System.IO;
 using Microsoft.Data.Sqlite;
 
@@ -11,12 +12,11 @@ namespace System.Data.SqlClient
 
         public SqlConnection(string connectionString)
         {
-            foreach (string part in (connectionString ?? "").Split(';'))
+            // Parsed as SqlClient does: quoted values may hold ';', and a malformed string throws ArgumentException.
+            var settings = new DbConnectionStringBuilder { ConnectionString = connectionString ?? "" };
+            foreach (string key in settings.Keys)
             {
-                int eq = part.IndexOf('=');
-                if (eq < 0) continue;
-                string key = part.Substring(0, eq).Trim().ToLowerInvariant();
-                string value = part.Substring(eq + 1).Trim();
+                string value = Convert.ToString(settings[key]);
                 if (key == "data source" || key == "server") server = value;
                 else if (key == "initial catalog" || key == "database") database = value;
             }
@@ -25,6 +25,9 @@ namespace System.Data.SqlClient
         internal SqliteConnection Sqlite { get; private set; }
 
         internal SqlTransaction Transaction { get; set; }
+
+        /// <summary>The table this session has SET IDENTITY_INSERT ON for, if any.</summary>
+        internal string IdentityInsert { get; set; }
 
         public ConnectionState State => Sqlite == null ? ConnectionState.Closed : ConnectionState.Open;
 
@@ -71,6 +74,7 @@ namespace System.Data.SqlClient
             if (Sqlite == null) return;
             Transaction?.Dispose();
             Transaction = null;
+            IdentityInsert = null;
             Sqlite.Dispose();
             Sqlite = null;
         }

@@ -392,9 +392,21 @@ namespace System.Data.SqlClient
                 Assign(scope, s[1].Text, Evaluate(s.Skip(3).ToList(), scope));
                 scope.RowCount = 1;
             }
+            else if (first.Is("SET") && s.Count > 3 && s[1].Is("IDENTITY_INSERT"))
+            {
+                // SQLite takes explicit keys anyway; as on SQL Server, one table a session may have it ON.
+                string table = s[s.Count - 2].Bare;
+                if (s[s.Count - 1].Is("OFF"))
+                {
+                    if (string.Equals(connection.IdentityInsert, table, StringComparison.OrdinalIgnoreCase)) connection.IdentityInsert = null;
+                }
+                else if (connection.IdentityInsert != null && !string.Equals(connection.IdentityInsert, table, StringComparison.OrdinalIgnoreCase))
+                    throw new SqlException(8107, "IDENTITY_INSERT is already ON for table '" + connection.IdentityInsert + "'. Cannot perform SET operation for table '" + table + "'.");
+                else connection.IdentityInsert = table;
+            }
             else if (first.Is("SET"))
             {
-                // SET options (NOCOUNT, TRANSACTION ISOLATION LEVEL, IDENTITY_INSERT, ...) have no SQLite counterpart.
+                // Other SET options (NOCOUNT, TRANSACTION ISOLATION LEVEL, ...) have no SQLite counterpart.
             }
             else if (first.Is("SELECT") && IsAssignment(s))
             {
