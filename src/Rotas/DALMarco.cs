@@ -505,7 +505,7 @@ namespace TELNELIO.Rotas
       /// </summary>
       public IMarco GetMarcosByProvaIDAndMarcoID(int ProvaID, int EtapaID, int marcoID)
       {
-          IMarco structs = null;
+          IMarco marco = null;
           SqlConnection cn = null;
 
           try
@@ -535,7 +535,7 @@ namespace TELNELIO.Rotas
               // Only the first matching row is used. If no row matches, the method returns null.
               if (sdr.Read())
               {
-                  structs = new Marco(sdr.GetInt32(0),
+                  marco = new Marco(sdr.GetInt32(0),
                                           sdr.GetInt32(1),
                                           sdr.GetInt32(6),
                                           sdr.GetDouble(2),
@@ -545,7 +545,7 @@ namespace TELNELIO.Rotas
                                           sdr.GetBoolean(7),
                                           sdr.GetInt32(8),
                                           sdr.GetBoolean(9));
-                  log.DebugFormat("Returning Marco {0} ", structs.Label);
+                  log.DebugFormat("Returning Marco {0} ", marco.Label);
               }
               else
                   log.Debug("Marco not found");     
@@ -564,7 +564,7 @@ namespace TELNELIO.Rotas
               if (cn != null && cn.State == ConnectionState.Open)
                   cn.Close();
           }
-          return structs;
+          return marco;
       }
 
       /// <summary>
@@ -693,7 +693,7 @@ namespace TELNELIO.Rotas
               // Rows are sorted by the sum of the squared longitude and latitude differences. For a
               // target at latitude 1, longitude 2, a row at (1, 2.2) (sum 0.04) comes before a row
               // at (5, 2.1) (sum 16.01).
-              string approxID = @" select ID,  " +
+              string approxSql = @" select ID,  " +
                 "(longitude - (@long)) * (longitude - (@long))  as dif1,  " +
                 "(latitude - @lat) * ( latitude - @lat ) as dif2, " +
                 "latitude, longitude " +
@@ -701,7 +701,7 @@ namespace TELNELIO.Rotas
                 " where provaid = @provaID and etapaid = @etapaID " +
                 " order by (longitude - (@long)) * (longitude - (@long)) + (latitude - @lat) * ( latitude - @lat ) ";
 
-              SqlCommand cmd = new SqlCommand(approxID, cn);
+              SqlCommand cmd = new SqlCommand(approxSql, cn);
               cmd.Parameters.AddWithValue("@provaID", ProvaID);
               cmd.Parameters.AddWithValue("@etapaID", EtapaID);
               cmd.Parameters.AddWithValue("@lat", latitude);

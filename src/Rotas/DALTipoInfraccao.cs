@@ -23,7 +23,7 @@ namespace TELNELIO.Rotas
         /// This field is only stored. The write methods throw, and the read methods build their own
         /// instances.
         /// </summary>
-        private ITipoInfraccao pInfraccao;
+        private ITipoInfraccao pTipoInfraccao;
         private ISRLog log = null;
 
 		/// <summary>
@@ -37,7 +37,7 @@ namespace TELNELIO.Rotas
 
             log.Debug("creating object DALTipoInfraccao");
 
-            this.pInfraccao = pInfraccao;
+            this.pTipoInfraccao = pInfraccao;
 		}
 
 
@@ -108,14 +108,14 @@ namespace TELNELIO.Rotas
                 {
                     // Column 0 is read as the Int32 identifier and column 1 as the type's text.
                     // The order must match the SELECT above.
-                    ITipoInfraccao pInfraccao = new TipoInfraccao(
+                    ITipoInfraccao tipoInfraccao = new TipoInfraccao(
 						//TipoInfraccaoID
 						_reader.GetInt32(0),
 						//Nome
 						_reader.GetString(1)
 						);
 
-                    list.Add(pInfraccao);
+                    list.Add(tipoInfraccao);
                 }
                 log.Debug(string.Format("Returning {0} TipoInfraccao", list.Count));
             }
