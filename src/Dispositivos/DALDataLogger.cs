@@ -715,18 +715,18 @@ namespace TELNELIO.Dispositivos
 
 				SqlDataReader reader = cmdCalc.ExecuteReader();
 				SmartDataReader smrCalc = new SmartDataReader(reader);
-				IDataLogger sft = null;
+				IDataLogger dtl = null;
 				while (smrCalc.Read())
 				{
-					sft = new DataLogger();
-					sft.PK_ID = smrCalc.GetInt32(0);
-					sft.Designacao = smrCalc.GetString(1);
-					sft.MarcaID = smrCalc.GetInt32(2);
-					sft.Activo = smrCalc.GetBoolean(3);
+					dtl = new DataLogger();
+					dtl.PK_ID = smrCalc.GetInt32(0);
+					dtl.Designacao = smrCalc.GetString(1);
+					dtl.MarcaID = smrCalc.GetInt32(2);
+					dtl.Activo = smrCalc.GetBoolean(3);
 
-					sft.ProtocoloID = smrCalc.GetInt32(4);
+					dtl.ProtocoloID = smrCalc.GetInt32(4);
 
-					tmps.Add(sft);
+					tmps.Add(dtl);
 				}
 
 				log.DebugFormat("Returning {0} DataLogger",tmps.Count);

@@ -334,8 +334,8 @@ namespace TELNELIO.Dispositivos
                     throw new CannotConnectException(ex);
                 }
 
-                string s = "select * from Marca WHERE marcaID = @ID";
-                SqlCommand cmd = new SqlCommand(s, cn);
+                string sql = "select * from Marca WHERE marcaID = @ID";
+                SqlCommand cmd = new SqlCommand(sql, cn);
 
                 // The key is passed as a parameter rather than joined into the query text.
                 cmd.Parameters.AddWithValue("@ID", ID);

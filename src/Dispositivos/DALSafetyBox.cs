@@ -236,7 +236,7 @@ namespace TELNELIO.Dispositivos
         public ArrayList GetAllObjects()
         {
             SqlConnection cn = null;
-            ArrayList arrayList = new ArrayList();
+            ArrayList safetyBoxes = new ArrayList();
 
             try
             {
@@ -277,10 +277,10 @@ namespace TELNELIO.Dispositivos
                     objectToAdd.ApagarPosicoes = smartReader.GetBoolean(8);
                     objectToAdd.Baudrate = smartReader.GetInt32(9);
                     
-                    arrayList.Add(objectToAdd);
+                    safetyBoxes.Add(objectToAdd);
                 }
 
-                log.Debug(String.Format("Returning {0} SafetyBoxs", arrayList.Count));
+                log.Debug(String.Format("Returning {0} SafetyBoxs", safetyBoxes.Count));
             }
             catch (SqlException ex)
             {
@@ -298,7 +298,7 @@ namespace TELNELIO.Dispositivos
                 }
             }
 
-            return arrayList;
+            return safetyBoxes;
         }
 
         /// <summary>
@@ -655,7 +655,7 @@ namespace TELNELIO.Dispositivos
         public ArrayList GetSafetyBoxNotInProva(int provaID, int safetyBoxID)
         {
             SqlConnection cn = null;
-            ArrayList arrayList = new ArrayList();
+            ArrayList safetyBoxes = new ArrayList();
 
             try
             {
@@ -703,30 +703,30 @@ namespace TELNELIO.Dispositivos
                 SqlDataReader reader = cmd.ExecuteReader();
                 Utils.SmartDataReader sr = new Utils.SmartDataReader(reader);
 
-                SRODL.ClassDefinition.Dispositivos.ISafetyBox cd;
+                SRODL.ClassDefinition.Dispositivos.ISafetyBox safetyBox;
 
                 while (sr.Read())
                 {
-                    cd = new SRODL.ClassDefinition.Dispositivos.SafetyBox();
+                    safetyBox = new SRODL.ClassDefinition.Dispositivos.SafetyBox();
 
                     // The ordinals must match the column order, which is the same in all three
                     // parts of the union.
-                    cd.PK_ID = sr.GetInt32(0);
-                    cd.Designacao = sr.GetString(1);
-                    cd.MarcaID = sr.GetInt32(2);
-                    cd.Activo = sr.GetBoolean(3);
-                    cd.Password = sr.GetString(4);
-                    cd.UnirRota = sr.GetBoolean(5);
-                    cd.ProtocoloID = sr.GetInt32(6);
-                    cd.UnitID = sr.GetString(7);
-                    cd.ApagarPosicoes = sr.GetBoolean(8);
-                    cd.Baudrate = sr.GetInt32(9);
+                    safetyBox.PK_ID = sr.GetInt32(0);
+                    safetyBox.Designacao = sr.GetString(1);
+                    safetyBox.MarcaID = sr.GetInt32(2);
+                    safetyBox.Activo = sr.GetBoolean(3);
+                    safetyBox.Password = sr.GetString(4);
+                    safetyBox.UnirRota = sr.GetBoolean(5);
+                    safetyBox.ProtocoloID = sr.GetInt32(6);
+                    safetyBox.UnitID = sr.GetString(7);
+                    safetyBox.ApagarPosicoes = sr.GetBoolean(8);
+                    safetyBox.Baudrate = sr.GetInt32(9);
 
 
-                    arrayList.Add(cd);
+                    safetyBoxes.Add(safetyBox);
                 }
 
-                log.DebugFormat("Returning {0} SafetyBox", arrayList.Count);
+                log.DebugFormat("Returning {0} SafetyBox", safetyBoxes.Count);
             }
             catch (SqlException ex)
             {
@@ -744,7 +744,7 @@ namespace TELNELIO.Dispositivos
                 }
             }
 
-            return arrayList;
+            return safetyBoxes;
         }
     }
 }
