@@ -252,11 +252,11 @@ namespace TELNELIO.Cartoes
                 while (smartDR.Read())
                 {
                     // Ordinals 0, 1 and 2 must match the column order of the table.
-                    IEstadoCartaoSIM tempCartaoSim = new EstadoCartaoSIM(smartDR.GetInt32(0),
+                    IEstadoCartaoSIM tempEstadoCartao = new EstadoCartaoSIM(smartDR.GetInt32(0),
                                                                         smartDR.GetString(1),
                                                                         smartDR.GetString(2)
                                                                         );
-                    alEstadoCartao.Add(tempCartaoSim);
+                    alEstadoCartao.Add(tempEstadoCartao);
                 }
                 // Only a non-SQL error is logged here; SqlException is translated into DBMessage
                 // with its error number.
