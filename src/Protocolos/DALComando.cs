@@ -63,17 +63,17 @@ namespace TELNELIO.Protocolos {
                 // stored procedure name
                 string sql = "[dbo].[ApagarComando]";
                 // define stored procedure com params
-                SqlCommand UpdateCommand = new SqlCommand(sql, conn);
-                UpdateCommand.Parameters.AddWithValue("@comandoID", DBNullValidator.DBNull(pComando.CommandoID));
-                UpdateCommand.Parameters.AddWithValue("@protocoloID", DBNullValidator.DBNull(pComando.ProtocoloID));
-                UpdateCommand.Parameters.Add("@retValue", SqlDbType.Int);
-                UpdateCommand.Parameters["@retValue"].Direction = ParameterDirection.ReturnValue;
-                UpdateCommand.CommandType = CommandType.StoredProcedure;
+                SqlCommand DeleteCommand = new SqlCommand(sql, conn);
+                DeleteCommand.Parameters.AddWithValue("@comandoID", DBNullValidator.DBNull(pComando.CommandoID));
+                DeleteCommand.Parameters.AddWithValue("@protocoloID", DBNullValidator.DBNull(pComando.ProtocoloID));
+                DeleteCommand.Parameters.Add("@retValue", SqlDbType.Int);
+                DeleteCommand.Parameters["@retValue"].Direction = ParameterDirection.ReturnValue;
+                DeleteCommand.CommandType = CommandType.StoredProcedure;
                 // execute stored procedure
-                UpdateCommand.ExecuteNonQuery();
+                DeleteCommand.ExecuteNonQuery();
                 // Read the response
                 int retValue = -1;
-                retValue = (int)UpdateCommand.Parameters["@retValue"].Value;
+                retValue = (int)DeleteCommand.Parameters["@retValue"].Value;
                 // check result
                 if (retValue != 1)
                     throw new NotDeletedException("Comando");

@@ -105,18 +105,18 @@ namespace TELNELIO.Protocolos {
                 // stored procedure name
                 string sql = "[dbo].[ApagarParametro]";
                 // define stored procedure com params
-                SqlCommand UpdateCommand = new SqlCommand(sql, conn);
-                UpdateCommand.Parameters.AddWithValue("@parametroID", DBNullValidator.DBNull(pParametro.ParameterID));
-                UpdateCommand.Parameters.AddWithValue("@comandoID", DBNullValidator.DBNull(pParametro.CommandoID));
-                UpdateCommand.Parameters.AddWithValue("@protocoloID", DBNullValidator.DBNull(pParametro.ProtocoloID));
-                UpdateCommand.Parameters.Add("@retValue", SqlDbType.Int);
-                UpdateCommand.Parameters["@retValue"].Direction = ParameterDirection.ReturnValue;
-                UpdateCommand.CommandType = CommandType.StoredProcedure;
+                SqlCommand DeleteCommand = new SqlCommand(sql, conn);
+                DeleteCommand.Parameters.AddWithValue("@parametroID", DBNullValidator.DBNull(pParametro.ParameterID));
+                DeleteCommand.Parameters.AddWithValue("@comandoID", DBNullValidator.DBNull(pParametro.CommandoID));
+                DeleteCommand.Parameters.AddWithValue("@protocoloID", DBNullValidator.DBNull(pParametro.ProtocoloID));
+                DeleteCommand.Parameters.Add("@retValue", SqlDbType.Int);
+                DeleteCommand.Parameters["@retValue"].Direction = ParameterDirection.ReturnValue;
+                DeleteCommand.CommandType = CommandType.StoredProcedure;
                 // execute stored procedure
-                UpdateCommand.ExecuteNonQuery();
+                DeleteCommand.ExecuteNonQuery();
                 // Read the response
                 int retValue = -1;
-                retValue = (int)UpdateCommand.Parameters["@retValue"].Value;
+                retValue = (int)DeleteCommand.Parameters["@retValue"].Value;
                 // check result
                 if (retValue != 1)
                     throw new NotDeletedException("Parametro");
