@@ -221,12 +221,12 @@ namespace TELNELIO
                 SmartDataReader sdr = new SmartDataReader(dataReader);
                 while (sdr.Read())
                 {
-                    IConfiguracaoComando u = new ConfiguracaoComando();
+                    IConfiguracaoComando confComando = new ConfiguracaoComando();
                     // NULL columns come back as int.MinValue through SmartDataReader, not as 0.
-                    u.ListaID = sdr.GetInt32(0);
-                    u.ComandoID = sdr.GetInt32(1);
-                    u.ProtocoloID = sdr.GetInt32(2);
-                    ConfiguracaoComandos.Add(u);
+                    confComando.ListaID = sdr.GetInt32(0);
+                    confComando.ComandoID = sdr.GetInt32(1);
+                    confComando.ProtocoloID = sdr.GetInt32(2);
+                    ConfiguracaoComandos.Add(confComando);
                 }
                 
                 log.DebugFormat("Returning {0} ConfiguracaoComando", ConfiguracaoComandos.Count);
@@ -292,11 +292,11 @@ namespace TELNELIO
                 SmartDataReader sdr = new SmartDataReader(dataReader);
                 while (sdr.Read())
                 {
-                    IConfiguracaoComando u = new ConfiguracaoComando();
-                    u.ListaID = sdr.GetInt32(0);
-                    u.ComandoID = sdr.GetInt32(1);
-                    u.ProtocoloID = sdr.GetInt32(2);
-                    ConfiguracaoComandos.Add(u);
+                    IConfiguracaoComando confComando = new ConfiguracaoComando();
+                    confComando.ListaID = sdr.GetInt32(0);
+                    confComando.ComandoID = sdr.GetInt32(1);
+                    confComando.ProtocoloID = sdr.GetInt32(2);
+                    ConfiguracaoComandos.Add(confComando);
                 }
 
                 log.DebugFormat("Returning {0} ConfiguracaoComando", ConfiguracaoComandos.Count);

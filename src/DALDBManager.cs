@@ -285,8 +285,6 @@ namespace TELNELIO
                 }
                 System.Xml.XPath.XPathNavigator nav = document.CreateNavigator();
 
-                StringBuilder strUnUpdatedPartsNotInDB = new StringBuilder();
-
                 System.Xml.XPath.XPathNodeIterator iterator = nav.Select("/ExportacaoProva");
                 iterator.MoveNext();
 

@@ -286,13 +286,13 @@ namespace TELNELIO
                 SmartDataReader wellSafeReader = new SmartDataReader(reader);
                 while (wellSafeReader.Read())
                 {
-                    IListaConfiguracoes lstConfParametro = new ListaConfiguracoes();
-                	lstConfParametro.ListaID = wellSafeReader.GetInt32(0);
-					lstConfParametro.ProtocoloID = wellSafeReader.GetInt32(1);
-					lstConfParametro.GrupoOperadorID = wellSafeReader.GetInt32(2);
-                    lstConfParametro.Nome = wellSafeReader.GetString(3);
+                    IListaConfiguracoes listaConfiguracoes = new ListaConfiguracoes();
+                	listaConfiguracoes.ListaID = wellSafeReader.GetInt32(0);
+					listaConfiguracoes.ProtocoloID = wellSafeReader.GetInt32(1);
+					listaConfiguracoes.GrupoOperadorID = wellSafeReader.GetInt32(2);
+                    listaConfiguracoes.Nome = wellSafeReader.GetString(3);
 					//Add members to the ArrayList
-                    newArray.Add(lstConfParametro);
+                    newArray.Add(listaConfiguracoes);
                 }
                 log.DebugFormat("Returning {0} ListaConfiguracoes", newArray.Count);
                 #endregion
@@ -324,7 +324,7 @@ namespace TELNELIO
         {
             log.Debug("Initializing ListaConfiguracoes GetListaConfiguracoesByID method");
             SqlConnection connection = null;
-            IListaConfiguracoes lstConfParametro = null;
+            IListaConfiguracoes listaConfiguracoes = null;
             try
             {
                 #region Connection
@@ -355,16 +355,16 @@ namespace TELNELIO
                 // Only the first matching row is read.
                 if (wellSafeReader.Read())
                 {
-                    lstConfParametro = new ListaConfiguracoes();
-                    lstConfParametro.ListaID = wellSafeReader.GetInt32(0);
-                    lstConfParametro.ProtocoloID = wellSafeReader.GetInt32(1);
-                    lstConfParametro.GrupoOperadorID = wellSafeReader.GetInt32(2);
-                    lstConfParametro.Nome = wellSafeReader.GetString(3);
+                    listaConfiguracoes = new ListaConfiguracoes();
+                    listaConfiguracoes.ListaID = wellSafeReader.GetInt32(0);
+                    listaConfiguracoes.ProtocoloID = wellSafeReader.GetInt32(1);
+                    listaConfiguracoes.GrupoOperadorID = wellSafeReader.GetInt32(2);
+                    listaConfiguracoes.Nome = wellSafeReader.GetString(3);
                 }
-                if (lstConfParametro != null)
+                if (listaConfiguracoes != null)
                 {
                     // The format string has no placeholder, so Nome is not written to the log.
-                    log.DebugFormat("Returning ListaConfiguracoes object", lstConfParametro.Nome);
+                    log.DebugFormat("Returning ListaConfiguracoes object", listaConfiguracoes.Nome);
                 }
                 else
                 {
@@ -386,7 +386,7 @@ namespace TELNELIO
                 if (connection != null && connection.State == System.Data.ConnectionState.Open)
                     connection.Close();
             }
-            return lstConfParametro;
+            return listaConfiguracoes;
         }
 
         /// <summary>
@@ -428,13 +428,13 @@ namespace TELNELIO
                 SmartDataReader wellSafeReader = new SmartDataReader(reader);
                 while (wellSafeReader.Read())
                 {
-                    IListaConfiguracoes lstConfParametro = new ListaConfiguracoes();
-                    lstConfParametro.ListaID = wellSafeReader.GetInt32(0);
-                    lstConfParametro.ProtocoloID = wellSafeReader.GetInt32(1);
-                    lstConfParametro.GrupoOperadorID = wellSafeReader.GetInt32(2);
-                    lstConfParametro.Nome = wellSafeReader.GetString(3);
+                    IListaConfiguracoes listaConfiguracoes = new ListaConfiguracoes();
+                    listaConfiguracoes.ListaID = wellSafeReader.GetInt32(0);
+                    listaConfiguracoes.ProtocoloID = wellSafeReader.GetInt32(1);
+                    listaConfiguracoes.GrupoOperadorID = wellSafeReader.GetInt32(2);
+                    listaConfiguracoes.Nome = wellSafeReader.GetString(3);
                     //Add members to the ArrayList
-                    newArray.Add(lstConfParametro);
+                    newArray.Add(listaConfiguracoes);
                 }
                 log.DebugFormat("Returning {0} ListaConfiguracoes", newArray.Count);
                 #endregion
