@@ -62,8 +62,8 @@ namespace TELNELIO.Anomalias
                     // is not a SqlException.
                     throw new CannotConnectException(e1);
                 }
-                string sq1 = "[dbo].[InserirAnomaliaParagem]";
-                SqlCommand SQLComm = new SqlCommand(sq1, conn);
+                string strProc = "[dbo].[InserirAnomaliaParagem]";
+                SqlCommand SQLComm = new SqlCommand(strProc, conn);
                 //Define Parameters
                 SQLComm.Parameters.AddWithValue("@ProvaID", DBNullValidator.DBNull(paragem.ProvaID));
                 SQLComm.Parameters.AddWithValue("@EtapaID", DBNullValidator.DBNull(paragem.EtapaID));
@@ -138,8 +138,8 @@ namespace TELNELIO.Anomalias
                 {
                     throw new CannotConnectException(ex1);
                 }
-                string s1 = "[dbo].[ApagarAnomaliaParagem]";
-                SqlCommand SQLComm = new SqlCommand(s1, conn);
+                string strProc = "[dbo].[ApagarAnomaliaParagem]";
+                SqlCommand SQLComm = new SqlCommand(strProc, conn);
                 //Define Parameters
                 SQLComm.Parameters.AddWithValue("@AnomaliaParagemID", DBNullValidator.DBNull(paragem.PK_ID));
                 SQLComm.Parameters.AddWithValue("@ProvaID", DBNullValidator.DBNull(paragem.ProvaID));
