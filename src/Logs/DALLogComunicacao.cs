@@ -312,7 +312,7 @@ namespace TELNELIO.Logs
 
             SqlConnection connection = null;
 
-            ArrayList locals = new ArrayList();
+            ArrayList logsComunicacao = new ArrayList();
 
             try
             {
@@ -367,10 +367,10 @@ namespace TELNELIO.Logs
                     logCom.Sucesso = sdr.GetBoolean(10);
                     logCom.TipoComandoID = sdr.GetInt32(11);
 
-                    locals.Add(logCom);
+                    logsComunicacao.Add(logCom);
                 }
 
-                log.DebugFormat("Returning {0} LogComunicacao", locals.Count);
+                log.DebugFormat("Returning {0} LogComunicacao", logsComunicacao.Count);
 
             }
             catch (SqlException ex)
@@ -391,7 +391,7 @@ namespace TELNELIO.Logs
                 }
             }
 
-            return locals;
+            return logsComunicacao;
         }
 
         /// <summary>
@@ -404,7 +404,7 @@ namespace TELNELIO.Logs
 
             SqlConnection connection = null;
 
-            ArrayList locals = new ArrayList();
+            ArrayList logsComunicacao = new ArrayList();
 
             try
             {
@@ -463,10 +463,10 @@ namespace TELNELIO.Logs
                     logCom.Sucesso = sdr.GetBoolean(10);
                     logCom.TipoComandoID = sdr.GetInt32(11);
 
-                    locals.Add(logCom);
+                    logsComunicacao.Add(logCom);
                 }
 
-                log.DebugFormat("Returning {0} LogComunicacao", locals.Count);
+                log.DebugFormat("Returning {0} LogComunicacao", logsComunicacao.Count);
 
             }
             catch (SqlException ex)
@@ -487,7 +487,7 @@ namespace TELNELIO.Logs
                 }
             }
 
-            return locals;
+            return logsComunicacao;
         }
 
 
@@ -568,7 +568,7 @@ namespace TELNELIO.Logs
 
             SqlConnection connection = null;
 
-            ArrayList locals = new ArrayList();
+            ArrayList logsComunicacao = new ArrayList();
 
             try
             {
@@ -625,10 +625,10 @@ namespace TELNELIO.Logs
                     logCom.Sucesso = sdr.GetBoolean(10);
                     logCom.TipoComandoID = sdr.GetInt32(11);
 
-                    locals.Add(logCom);
+                    logsComunicacao.Add(logCom);
                 }
 
-                log.DebugFormat("Returning {0} LogComunicacao", locals.Count);
+                log.DebugFormat("Returning {0} LogComunicacao", logsComunicacao.Count);
 
             }
             catch (SqlException ex)
@@ -649,7 +649,7 @@ namespace TELNELIO.Logs
                 }
             }
 
-            return locals;
+            return logsComunicacao;
         }
 
         /// <summary>
@@ -729,7 +729,7 @@ namespace TELNELIO.Logs
 
             SqlConnection connection = null;
 
-            ArrayList locals = new ArrayList();
+            ArrayList logsComunicacao = new ArrayList();
 
             try
             {
@@ -789,10 +789,10 @@ namespace TELNELIO.Logs
                     logCom.Sucesso = sdr.GetBoolean(10);
                     logCom.TipoComandoID = sdr.GetInt32(11);
 
-                    locals.Add(logCom);
+                    logsComunicacao.Add(logCom);
                 }
 
-                log.DebugFormat("Returning {0} LogComunicacao", locals.Count);
+                log.DebugFormat("Returning {0} LogComunicacao", logsComunicacao.Count);
 
             }
             catch (SqlException ex)
@@ -813,7 +813,7 @@ namespace TELNELIO.Logs
                 }
             }
 
-            return locals;
+            return logsComunicacao;
         }
     }
 }
