@@ -198,7 +198,7 @@ namespace TELNELIO.Utils
         {
             // GetString needs a character column, whereas the name-based overload accepts any
             // type.
-            string result = (reader.IsDBNull(column)) ? "" : reader.GetString(column).ToString();
+            string result = (reader.IsDBNull(column)) ? "" : reader.GetString(column);
 
             return result;
         }
