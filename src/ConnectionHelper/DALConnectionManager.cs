@@ -18,7 +18,7 @@ namespace TELNELIO.ConnectionHelper
         /// <summary>
         /// Class instance
         /// </summary>
-        private static DALConnectionManager sqlCon = null;
+        private static DALConnectionManager instance = null;
 
         private static readonly object instanceLock = new object();
 
@@ -149,13 +149,13 @@ namespace TELNELIO.ConnectionHelper
             // The lock keeps two threads arriving first from each building an instance.
             lock (instanceLock)
             {
-                if (sqlCon == null)
+                if (instance == null)
                 {
-                    sqlCon = new DALConnectionManager();
+                    instance = new DALConnectionManager();
                 }
             }
 
-            return sqlCon;
+            return instance;
         }
 
         //<summary>
